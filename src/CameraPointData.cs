@@ -1,0 +1,11 @@
+using System.Xml;
+using System.Xml.Serialization;
+
+using UnityEngine;
+
+[XmlRoot("cameraPoint")]
+public class CameraPointData
+{
+    [XmlElement("transform")]
+    public TransformData transform;
+}

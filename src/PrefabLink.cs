@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PrefabLink : MonoBehaviour
+{
+    public int id; 
+    public Transform prefab;
+}
