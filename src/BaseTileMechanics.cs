@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ClipperLib;
-using Path = System.Collections.Generic.List<ClipperLib.IntPoint>;
-using Paths = System.Collections.Generic.List<System.Collections.Generic.List<ClipperLib.IntPoint>>;
 /// <summary>
 /// Base class for all tile mechanics
 /// </summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TouchScript.Events;
 
 [RequireComponent(typeof(Rigidbody))]
 public class LegacyDragable : MonoBehaviour, ISimpleTouchGestures {

@@ -4,7 +4,6 @@ using System.Collections;
 using TouchScript.Gestures;
 using System;
 using Stool;
-using LWrite;
 
 public class Level : MonoBehaviour {
 
@@ -269,9 +268,9 @@ public class Level : MonoBehaviour {
             Vector3 doorPosition = levelData.door.transform.position;
             Vector3 center = transform.position + doorPosition;
             Quaternion rotation = levelData.door.transform.rotation;
-            // A TwoByOne door's doorway sits 1.5 units along its local z; other door types sit 1
+            // A TwoByThree door's doorway sits 1.5 units along its local z; other door types sit 1
             // unit along it. Both are 1 unit along x after the door's rotation is applied.
-            var offset = door.doorType == Door.DoorType.TwoByOne ? 1.5f : 1f;
+            var offset = door.doorType == Door.DoorType.TwoByThree ? 1.5f : 1f;
             Vector3 doorwayPosition = center + (rotation * new Vector3(1f, 0f, offset));
             return new Vector3(doorwayPosition.x, centerPosition.y, doorwayPosition.z);
         }

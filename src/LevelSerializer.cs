@@ -7,6 +7,12 @@ public class LevelSerializer
 {
     public static void SaveData(LevelData levelData)
     {
+        XmlSerializer xml = new XmlSerializer(typeof(LevelData));
+
+        using (TextWriter writer = new StreamWriter(Application.dataPath + "/Resources/Levels/Data/" + levelData.name + ".xml"))
+        {
+            xml.Serialize(writer, levelData);
+        }
     }
 
     public static LevelData LoadData(string name)

@@ -516,5 +516,6 @@ public class MS_Dragable : MonoBehaviour {
 
 
     public void SetNewConstraints() {
+        if (legacyDragable != null) legacyDragable.SetNewConstraints();
     }
 }

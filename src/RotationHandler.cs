@@ -2,12 +2,7 @@ using System;
 using UnityEngine;
 
 using TouchScript;
-using TouchScript.Actions;
 using TouchScript.Gestures;
-using TouchScript.Layers;
-using TouchScript.Hit;
-using TouchScript.Pointers;
-using TouchScript.Utils;
 
 /// <summary>
 /// Drives tile rotation from a press/release pair: while pressed, the tile's parent rigidbody is

@@ -15,7 +15,7 @@ public class SecretAccess : MonoBehaviour
             this.gameObject.SetActive(false); 
         }
         top += 50;
-        if(Shapist.menu.status == MenuStatuses.WorldChose)
+        if(Shapist.menu.status == Menu.Status.Open)
         {
             if (GUI.Button(new Rect(20,top,80,30), "Unlock All"))
             {

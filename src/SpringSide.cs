@@ -5,12 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using TouchScript;
-using TouchScript.Actions;
 using TouchScript.Gestures;
-using TouchScript.Layers;
-using TouchScript.Hit;
-using TouchScript.Pointers;
-using TouchScript.Utils;
 
 /// <summary>
 /// One of a spring's two sides; when unlocked it is a free rigidbody tied by a ConfigurableJoint to

@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Stool;
+using TouchScript.Gestures;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Builds in code what the engine's scene would hold: the root with its managers, the cameras, the
+/// logo, the chapters of levels (one level per data file), the singletons and the pools with one
+/// prefab per pool name. Art is blank: meshes, materials and sounds are empty ones with the names
+/// the code asks for.
+/// </summary>
+public static class SceneBuilder {
+	// The layer of the camera's visible area and the doorway's whoosh box, which the door's
+	// triggers ignore.
+	public const int ignoredLayer = 2;
+	// Tiles' colliders sit on this layer (src/Gateway.cs, src/GatewayBlock.cs pull layer 9).
+	public const int tileLayer = 9;
+
+	public static readonly string[] soundNames = {
+		"door_free", "door_open", "level_wallhit", "magnets_attach", "menu_goto_level", "menu_goto_menu",
+		"spring_compress", "spring_decompress", "triangle_cant_open", "triangle_open", "whoosh", "background"
+	};
+
+	static Material material;
+	static List<GameObject> roots;
+
+	/// <summary>
+	/// The levels of each chapter, named after the files in Levels/Data; the trial ends with the
+	/// first chapter and the treat level comes last.
+	/// </summary>
+	public static Shapist Build(Shapist.StartStatus startStatus) {
+		material = new Material();
+		material.name = "blank";
+		roots = new List<GameObject>();
+
+		var root = Root("Shapist");
+		var shapist = root.AddComponent<Shapist>();
+		shapist.startStatus = startStatus;
+		var levelManager = root.AddComponent<LevelManager>();
+		var progression = root.AddComponent<Progression>();
+		var menu = root.AddComponent<Menu>();
+		var soundManager = root.AddComponent<SoundManager>();
+		var fpsManager = root.AddComponent<FPSManager>();
+		var purchase = root.AddComponent<Purchase>();
+		var secret = root.AddComponent<SecretAccess>();
+		secret.enabled = false;
+		var poolManager = Root("pools").AddComponent<PoolManager>();
+
+		Root("world").AddComponent<World>();
+		Root("movement").AddComponent<MS_MovementManager>();
+		Root("drag").AddComponent<DragManager>();
+		Root("joints").AddComponent<JointManager>();
+
+		// Cameras: the game camera looks down from its rig; the menu camera holds the floating buttons.
+		var cameraController = Root("camera").AddComponent<CameraController>();
+		var mainCamera = Child("Main Camera", cameraController.transform).AddComponent<Camera>();
+		mainCamera.tag = "MainCamera";
+		mainCamera.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
+		cameraController.visibleArea.gameObject.layer = ignoredLayer;
+		menu.menuCamera = Root("menu camera").AddComponent<Camera>();
+		menu.menuCamera.enabled = false;
+
+		// Logo with its four door points and the loading indicator.
+		var logoObject = Root("logo");
+		var logo = logoObject.AddComponent<Logo>();
+		logo.points = new List<Transform>();
+		for (int i = 0; i < 4; i++) {
+			logo.points.Add(Model("point" + i, logoObject.transform).transform);
+		}
+		var indicator = logoObject.AddComponent<LoadingIndicator>();
+		indicator.frame = Model("frame", logoObject.transform).transform;
+		indicator.indicatorBody = Model("indicator", logoObject.transform).AddComponent<Rigidbody>();
+		indicator.indicatorBody.isKinematic = true;
+
+		// Sounds: one source per name the code plays.
+		foreach (string soundName in soundNames) {
+			var source = Child(soundName, soundManager.transform).AddComponent<AudioSource>();
+			source.clip = new AudioClip();
+			source.clip.name = soundName;
+			soundManager.audios.Add(source);
+		}
+		var background = Root("background sound").AddComponent<BackgroundSound>();
+		background.source = soundManager.audios.Find(a => a.clip.name == "background");
+
+		var debrisManager = Root("debris").AddComponent<DebrisManager>();
+		for (int i = 0; i < 2; i++) {
+			var cloud = Child("cloud" + i, debrisManager.transform).AddComponent<DebrisCloud>();
+			for (int k = 0; k < 3; k++) {
+				Model("piece" + k, cloud.transform).transform.localPosition = new Vector3(k * 3f, k, i * 2f);
+			}
+			cloud.gameObject.SetActive(false);
+			debrisManager.clouds.Add(cloud);
+		}
+
+		// Levels: the data files, in name order, the treat level last.
+		levelManager.activeLevelZone = Root("active level zone").transform;
+		levelManager.levelMaterialFree = Named(new Material(), "free");
+		levelManager.levelMaterialNotFree = Named(new Material(), "not free");
+		levelManager.levelMaterialNotFree.color = Color.red;
+		var names = new List<string>();
+		foreach (string file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources/Levels/Data"), "*.xml")) {
+			string name = Path.GetFileNameWithoutExtension(file);
+			if (name != "default" && name != "treat") {
+				names.Add(name);
+			}
+		}
+		names.Sort(string.CompareOrdinal);
+		int trialLevels = (names.Count + 1) / 2;
+		var chapter1 = ChapterObject("chapter1", levelManager);
+		var chapter2 = ChapterObject("chapter2", levelManager);
+		for (int i = 0; i < names.Count; i++) {
+			var chapter = i < trialLevels ? chapter1 : chapter2;
+			var level = Child(names[i], chapter.transform).AddComponent<Level>();
+			chapter.levels.Add(level);
+			if (i == trialLevels - 1) {
+				levelManager.lastLevelForTrial = level;
+			}
+		}
+		chapter2.levels.Add(TreatLevelObject(chapter2.transform));
+
+		Set(shapist, "_cameraController", cameraController);
+		Set(shapist, "poolManager", poolManager);
+		Set(shapist, "_logo", logo);
+		Set(shapist, "_progression", progression);
+		Set(shapist, "_menu", menu);
+		Set(shapist, "_levelManager", levelManager);
+		Set(shapist, "_soundManager", soundManager);
+		Set(shapist, "_fpsManager", fpsManager);
+		Set(shapist, "_purchase", purchase);
+		Set(shapist, "_secret", secret);
+
+		Prefabs(poolManager);
+
+		foreach (var r in roots) {
+			r.SetActive(true);
+		}
+		return shapist;
+	}
+
+	static Chapter ChapterObject(string name, LevelManager levelManager) {
+		var chapter = Root(name).AddComponent<Chapter>();
+		chapter.avatar = Child("avatar", chapter.transform).AddComponent<ChapterAvatar>();
+		Model("planet", chapter.avatar.transform);
+		levelManager.chapters.Add(chapter);
+		return chapter;
+	}
+
+	/// <summary>
+	/// The treat level holds its own select area, menu button and treat, as its Initialize expects.
+	/// </summary>
+	static TreatLevel TreatLevelObject(Transform chapter) {
+		var level = Child("treat", chapter).AddComponent<TreatLevel>();
+		level.selectArea = level.gameObject.AddComponent<BoxCollider>();
+		level.selectArea.isTrigger = true;
+		level.selectArea.size = new Vector3(10f, 10f, 10f);
+		level.menuButton = Child("menu_button", level.transform).AddComponent<MenuButton>();
+		level.treat = Model("cake", level.transform).AddComponent<TreatCake>();
+		level.hiddenTreat = Model("hidden cake", level.transform).transform;
+		level.cameraPoint = Child("camera point", level.transform).transform;
+		return level;
+	}
+
+	/// <summary>
+	/// One prefab for every pool name that the code or the level data spawns.
+	/// </summary>
+	static void Prefabs(PoolManager poolManager) {
+		var prefabs = poolManager.prefabs;
+
+		prefabs.Add(DoorPrefab("door", Door.DoorType.TwoByThree, 3));
+		prefabs.Add(DoorPrefab("door2", Door.DoorType.TwoByTwo, 2));
+
+		var whoosh = Prefab("doorway_whoosh");
+		var whooshComponent = whoosh.AddComponent<Whoosh>();
+		whooshComponent.soundName = "whoosh";
+		whooshComponent.isCheckingByPositionOnly = true;
+		whoosh.layer = ignoredLayer;
+		var whooshBox = whoosh.GetComponent<BoxCollider>();
+		whooshBox.isTrigger = true;
+		whooshBox.center = new Vector3(1f, 0f, 1.5f);
+		whooshBox.size = new Vector3(2f, 4f, 3f);
+		prefabs.Add(whoosh);
+
+		prefabs.Add(Block("basic_block", false));
+		prefabs.Add(Block("solid_block", true));
+		var invisible = Block("solid_block_invisible", true);
+		invisible.GetComponent<SolidBlock>().isInvisibleOnStart = true;
+		prefabs.Add(invisible);
+		var gateway = Prefab("gateway_block");
+		Sides(gateway.AddComponent<GatewayBlock>());
+		var gatewayTrigger = gateway.AddComponent<BoxCollider>();
+		gatewayTrigger.isTrigger = true;
+		gatewayTrigger.center = new Vector3(0.5f, 1.5f, 0.5f);
+		gatewayTrigger.size = new Vector3(0.9f, 0.9f, 0.9f);
+		prefabs.Add(gateway);
+
+		for (int type = 0; type < 2; type++) {
+			var frame = Prefab("door_frame" + type);
+			frame.AddComponent<DoorFrame>().type = type;
+			Model("frame", frame.transform);
+			prefabs.Add(frame);
+		}
+
+		prefabs.Add(TilePrefab("tile"));
+
+		var locked = Prefab("locked_level");
+		Model("cover", locked.transform).transform.localPosition = new Vector3(0f, -0.5f, 0f);
+		prefabs.Add(locked);
+
+		var buyButton = Prefab("buy_button");
+		buyButton.AddComponent<TapGesture>();
+		var buy = buyButton.AddComponent<BuyButton>();
+		buy.coin = Model("coin", buyButton.transform);
+		buy.noConnection = Model("no connection", buyButton.transform);
+		prefabs.Add(buyButton);
+
+		var dot = Prefab("level_dot");
+		Model("dot", dot.transform);
+		prefabs.Add(dot);
+
+		prefabs.Add(Button("reset_button", typeof(ResetButton)));
+		prefabs.Add(Button("menu_button", typeof(MenuButton)));
+		prefabs.Add(Button("buy_text_button", typeof(BuyTextButton)));
+		prefabs.Add(Button("restore_text_button", typeof(RestoreTextButton)));
+		prefabs.Add(Button("no_signal_button", null));
+
+		var constraint = Prefab("constraint");
+		constraint.AddComponent<Constraint>();
+		prefabs.Add(constraint);
+
+		foreach (string icon in new[] { "icon_cursor", "icon_signalwave", "icon_wave" }) {
+			var iconObject = Prefab(icon);
+			iconObject.AddComponent<MoveIcon>();
+			Model("picture", iconObject.transform);
+			prefabs.Add(iconObject);
+		}
+	}
+
+	/// <summary>
+	/// A door of width 2 and the given depth: a trigger and an indicator on each of its cells, a
+	/// body that takes the lock colour, and a press to open it.
+	/// </summary>
+	static GameObject DoorPrefab(string name, Door.DoorType type, int depth) {
+		var prefab = Prefab(name);
+		var door = prefab.AddComponent<Door>();
+		door.doorType = type;
+		door.unlockTime = 1f;
+		door.unlockColor = Color.green;
+		door.triggers = new List<DoorTrigger>();
+		prefab.AddComponent<Rigidbody>().isKinematic = true;
+		prefab.AddComponent<PressGesture>();
+		door.body = Model("body", prefab.transform).transform;
+		door.bottomPlane = Model("bottom plane", prefab.transform);
+		door.triggerContainer = Child("triggers", prefab.transform).transform;
+		door.indicatorContainer = Child("indicators", prefab.transform).transform;
+		for (int x = 0; x < 2; x++) {
+			for (int z = 0; z < depth; z++) {
+				var cell = new Vector3(x + 0.5f, 0.5f, z + 0.5f);
+				var trigger = Child("trigger", door.triggerContainer);
+				trigger.transform.localPosition = cell;
+				var box = trigger.AddComponent<BoxCollider>();
+				box.isTrigger = true;
+				box.size = new Vector3(0.9f, 0.9f, 0.9f);
+				trigger.AddComponent<BasicTrigger>().cullingMask.value = 1 << ignoredLayer;
+				var indicator = Model("indicator", door.indicatorContainer);
+				indicator.transform.localPosition = cell;
+				indicator.AddComponent<BasicIndicator>();
+			}
+		}
+		return prefab;
+	}
+
+	static GameObject Block(string name, bool isSolid) {
+		var prefab = Prefab(name);
+		if (isSolid) {
+			prefab.AddComponent<MS_Solid>();
+			var box = prefab.AddComponent<BoxCollider>();
+			box.center = new Vector3(0.5f, 0.5f, 0.5f);
+			box.size = new Vector3(0.9f, 0.9f, 0.9f);
+			Sides(prefab.AddComponent<SolidBlock>());
+		} else {
+			Sides(prefab.AddComponent<BasicBlock>());
+		}
+		return prefab;
+	}
+
+	static void Sides(BasicBlock block) {
+		var t = block.transform;
+		block.left = Model("left", t).GetComponent<MeshRenderer>();
+		block.front = Model("front", t).GetComponent<MeshRenderer>();
+		block.right = Model("right", t).GetComponent<MeshRenderer>();
+		block.back = Model("back", t).GetComponent<MeshRenderer>();
+		block.up = Model("up", t).GetComponent<MeshRenderer>();
+		block.down = Model("down", t).GetComponent<MeshRenderer>();
+	}
+
+	/// <summary>
+	/// A one-cell tile: the body mesh, and the collider on the tiles' layer that the door's
+	/// triggers feel.
+	/// </summary>
+	public static GameObject TilePrefab(string name) {
+		var prefab = Prefab(name);
+		var tile = prefab.AddComponent<Tile>();
+		tile.meshTransform = Model("body", prefab.transform).transform;
+		var body = prefab.GetComponent<Rigidbody>();
+		body.useGravity = false;
+		body.constraints = RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezeRotationX;
+		var collider = Child("collider", prefab.transform);
+		collider.layer = tileLayer;
+		var box = collider.AddComponent<BoxCollider>();
+		box.center = new Vector3(0.5f, 0.5f, 0.5f);
+		box.size = new Vector3(0.9f, 0.9f, 0.9f);
+		return prefab;
+	}
+
+	static GameObject Button(string name, Type component) {
+		var prefab = Prefab(name);
+		prefab.AddComponent<TapGesture>();
+		if (component != null) {
+			prefab.AddComponent(component);
+		}
+		Model("face", prefab.transform);
+		return prefab;
+	}
+
+	static GameObject Root(string name) {
+		var go = new GameObject(name);
+		go.SetActive(false);
+		roots.Add(go);
+		return go;
+	}
+
+	static GameObject Prefab(string name) {
+		var go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	static GameObject Child(string name, Transform parent) {
+		var go = new GameObject(name);
+		go.transform.parent = parent;
+		go.transform.localPosition = Vector3.zero;
+		return go;
+	}
+
+	/// <summary>
+	/// A child with a blank mesh and a copy of the blank material.
+	/// </summary>
+	static GameObject Model(string name, Transform parent) {
+		var go = Child(name, parent);
+		go.AddComponent<MeshFilter>().sharedMesh = Named(new Mesh(), name);
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(material);
+		return go;
+	}
+
+	static T Named<T>(T asset, string name) where T : Object {
+		asset.name = name;
+		return asset;
+	}
+
+	/// <summary>
+	/// Sets a serialized field that the scene would fill, private ones included.
+	/// </summary>
+	static void Set(object target, string field, object value) {
+		for (var type = target.GetType(); type != null; type = type.BaseType) {
+			var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			if (info != null) {
+				info.SetValue(target, value);
+				return;
+			}
+		}
+		throw new MissingFieldException(target.GetType().Name, field);
+	}
+}
