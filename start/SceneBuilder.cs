@@ -29,8 +29,8 @@ public static class SceneBuilder {
 	static List<GameObject> roots;
 
 	/// <summary>
-	/// The levels of each chapter, named after the files in Levels/Data; the trial ends with the
-	/// first chapter and the treat level comes last.
+	/// The levels of each chapter, named after the files in Levels/Data: the last two make the
+	/// second chapter, past the trial, and the treat level comes after them.
 	/// </summary>
 	public static Shapist Build(Shapist.StartStatus startStatus) {
 		material = new Material();
@@ -109,7 +109,7 @@ public static class SceneBuilder {
 			}
 		}
 		names.Sort(string.CompareOrdinal);
-		int trialLevels = (names.Count + 1) / 2;
+		int trialLevels = names.Count - 2;
 		var chapter1 = ChapterObject("chapter1", levelManager);
 		var chapter2 = ChapterObject("chapter2", levelManager);
 		for (int i = 0; i < names.Count; i++) {
