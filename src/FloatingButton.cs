@@ -10,7 +10,6 @@ public class FloatingButton : MonoBehaviour {
 	public enum TypeOfPosition {
 		TopLeft,
 		TopRight,
-		BottomLeft,
 		BottomRight
 	}
 	public enum TypeOfAnimation {
@@ -55,10 +54,10 @@ public class FloatingButton : MonoBehaviour {
 			: distanceFromCamera * Mathf.Tan(menuCamera.fieldOfView * 0.5f * Mathf.Deg2Rad);
 		float x = halfHeight * menuCamera.aspect - size;
 		float y = halfHeight - size;
-		if (position == TypeOfPosition.TopLeft || position == TypeOfPosition.BottomLeft) {
+		if (position == TypeOfPosition.TopLeft) {
 			x = -x;
 		}
-		if (position == TypeOfPosition.BottomLeft || position == TypeOfPosition.BottomRight) {
+		if (position == TypeOfPosition.BottomRight) {
 			y = -y;
 		}
 		transform.localPosition = new Vector3(x, y, distanceFromCamera);

@@ -126,6 +126,9 @@ public class Menu : MonoBehaviour
                             buyTextButton.Install(FloatingButton.TypeOfPosition.TopRight);
                     }
 
+                    if (restoreTextButton != null && !restoreTextButton.isSet)
+                        restoreTextButton.Install(FloatingButton.TypeOfPosition.BottomRight);
+
                     if (noSignalButton != null)
                     {
                         if (!Shapist.connectionIsOn && !noSignalButton.isSet)
@@ -140,6 +143,9 @@ public class Menu : MonoBehaviour
                             buyTextButton.Uninstall();
                     }
 
+                    if (restoreTextButton != null && restoreTextButton.isSet)
+                        restoreTextButton.Uninstall();
+
                     if (noSignalButton != null)
                     {
                         if (noSignalButton.isSet)
@@ -152,6 +158,9 @@ public class Menu : MonoBehaviour
                 // While a purchase is in progress the buy button stays up.
                 if (buyTextButton != null && buyTextButton.isSet && Shapist.purchase.activeButton == null)
                     buyTextButton.Uninstall();
+
+                if (restoreTextButton != null && restoreTextButton.isSet && Shapist.purchase.activeButton == null)
+                    restoreTextButton.Uninstall();
                 
                 if (noSignalButton != null && noSignalButton.isSet)
                     noSignalButton.Uninstall();
