@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using TouchScript;
+using TouchScript.Gestures;
 using UnityEngine;
 
 /// <summary>
@@ -53,11 +54,11 @@ public static class Host {
 			EngineLoop.Frame();
 			return null;
 		case "tap":
-			GestureHost.Tap(Find(Word(words, 1)));
+			GestureHost.Tap(Find(Word(words, 1), true));
 			EngineLoop.Frame();
 			return null;
 		case "drag":
-			GestureHost.Drag(Find(Word(words, 1)), new Vector3(Number(words, 2), 0f, Number(words, 3)), dragFrames);
+			GestureHost.Drag(Find(Word(words, 1), true), new Vector3(Number(words, 2), 0f, Number(words, 3)), dragFrames);
 			for (int i = 0; i < dragFrames + 2; i++) {
 				EngineLoop.Frame();
 			}
@@ -87,9 +88,10 @@ public static class Host {
 	}
 
 	/// <summary>
-	/// The active object of that name; "a/b" is a b with an a among its ancestors.
+	/// The active object of that name; "a/b" is a b with an a among its ancestors. A touched one
+	/// has gestures (a pool's holder of the same name has none).
 	/// </summary>
-	public static GameObject Find(string name) {
+	public static GameObject Find(string name, bool isTouched = false) {
 		int index = 0;
 		int mark = name.LastIndexOf('#');
 		if (mark > 0) {
@@ -98,7 +100,7 @@ public static class Host {
 		}
 		string[] names = name.Split('/');
 		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) {
-			if (t.gameObject.activeInHierarchy && IsNamed(t, names, names.Length - 1) && index-- == 0) {
+			if (t.gameObject.activeInHierarchy && IsNamed(t, names, names.Length - 1) && (!isTouched || t.GetComponent<Gesture>() != null) && index-- == 0) {
 				return t.gameObject;
 			}
 		}
