@@ -27,7 +27,7 @@ public class CameraController : MonoBehaviour {
 	public new Camera camera {
 		get {
 			if (cameraCached == null) {
-				cameraCached = GetComponentInChildren<Camera>();
+				cameraCached = GetComponentInChildren<Camera>(true);
 			}
 			return cameraCached;
 		}
@@ -46,14 +46,14 @@ public class CameraController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A trigger box on a child of the rig, so it moves with the camera; its size is in the
+	/// A trigger box on a child of the camera, so it moves and turns with it; its size is in the
 	/// camera's axes (across, up the view, depth).
 	/// </summary>
 	public BoxCollider visibleArea {
 		get {
 			if (visibleAreaCached == null) {
 				visibleAreaCached = HComponent.Create<BoxCollider>("visibleArea");
-				visibleAreaCached.transform.parent = transform;
+				visibleAreaCached.transform.parent = camera.transform;
 				visibleAreaCached.transform.localPosition = Vector3.zero;
 				visibleAreaCached.transform.localRotation = Quaternion.identity;
 				visibleAreaCached.isTrigger = true;
