@@ -506,7 +506,8 @@ public class Level : MonoBehaviour {
     }
 
     public void AnimateLockedBlockColor(Color color) {
-        StartCoroutine(AnimateLockedBlockColorCo(color));
+        // The treat level is shown locked without a block.
+        if (lockedLevelBlock != null) StartCoroutine(AnimateLockedBlockColorCo(color));
     }
 
     IEnumerator AnimateLockedBlockColorCo(Color color) {
