@@ -50,8 +50,11 @@ namespace Soomla.Store {
 			Answer(() => onAnswer(paid));
 		}
 
-		/// <summary>For tests only: makes the market answer paid (true) or not paid (false).</summary>
-		public static void AnswerPaidForTests(bool paid) {
+		/// <summary>
+		/// For tests only (internal, seen by the test project alone): makes the market answer paid
+		/// (true) or not paid (false).
+		/// </summary>
+		internal static void AnswerPaidForTests(bool paid) {
 			answersPaid = paid;
 		}
 
