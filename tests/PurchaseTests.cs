@@ -99,22 +99,17 @@ public class PurchaseTests {
 	public void TheMenusBuyAndRestoreButtonsEachWaitForTheirOwnAnswer() {
 		Game.Start(Shapist.StartStatus.Fast);
 		Game.Run("wait 1.5\nkey Escape\nwait 1");
-		var buy = Host.Find("buy_text_button", true).GetComponent<BuyTextButton>();
-		var restore = Host.Find("restore_text_button", true).GetComponent<RestoreTextButton>();
-		Game.Run("tap buy_text_button\ntap restore_text_button");
-		Assert.Equal(Menu.Status.Openning, Shapist.menu.status);
-		Assert.True(buy.isActive);
-		Assert.False(restore.isActive);
-		Game.Run("wait 0.6");
-		Assert.Equal(Menu.Status.Open, Shapist.menu.status);
-		Assert.False(buy.isActive);
-		Game.Run("tap restore_text_button\ntap buy_text_button");
-		Assert.Equal(Menu.Status.Openning, Shapist.menu.status);
-		Assert.True(restore.isActive);
-		Assert.False(buy.isActive);
-		Game.Run("wait 0.6");
-		Assert.Equal(Menu.Status.Open, Shapist.menu.status);
-		Assert.False(restore.isActive);
+		MenuTextButton buy = Host.Find("buy_text_button", true).GetComponent<BuyTextButton>();
+		MenuTextButton restore = Host.Find("restore_text_button", true).GetComponent<RestoreTextButton>();
+		foreach (var (asking, other) in new[] { (buy, restore), (restore, buy) }) {
+			Game.Run("tap " + asking.name + "\ntap " + other.name);
+			Assert.Equal(Menu.Status.Openning, Shapist.menu.status);
+			Assert.True(asking.isActive);
+			Assert.False(other.isActive);
+			Game.Run("wait 0.6");
+			Assert.Equal(Menu.Status.Open, Shapist.menu.status);
+			Assert.False(asking.isActive);
+		}
 		Assert.False(Shapist.progression.fullGameIsBought);
 	}
 
