@@ -172,13 +172,17 @@ public class Magnetic : BaseTileMechanics {
 	}
 
 	/// <summary>
-	/// The tile's body turns dynamic when it stops being a dummy; a member stays carried.
+	/// The tile's body turns dynamic when it stops being a dummy; a member stays carried. Leaving
+	/// dummy mode installs it again after a despawn, as springs do.
 	/// </summary>
 	public override bool isDummy {
 		get {
 			return base.isDummy;
 		}
 		set {
+			if (!value && !isInstalled) {
+				Install();
+			}
 			base.isDummy = value;
 			if (union) {
 				GetTile().rigidbody.isKinematic = true;

@@ -43,9 +43,10 @@ public class MagneticUnion : MonoBehaviour {
 				}
 			}
 		}
-		// As fast as the movement manager moves a dragged tile; the union stops when let go.
+		// Onto the target in one step, no faster than the movement manager moves a dragged tile; the
+		// union stops when let go.
 		var maxSpeed = MS_MovementManager.Instance.maxSpeed;
-		var velocity = shift * maxSpeed;
+		var velocity = shift / Time.fixedDeltaTime;
 		rigidbody.velocity = velocity.magnitude > maxSpeed ? velocity.normalized * maxSpeed : velocity;
 	}
 }

@@ -205,6 +205,10 @@ public static class SceneBuilder {
 		}
 
 		prefabs.Add(TilePrefab("tile"));
+		prefabs.Add(SpringPrefab("spring"));
+		prefabs.Add(TrianglePrefab("triangle"));
+		prefabs.Add(MagnetPrefab("magnet_plus", 1));
+		prefabs.Add(MagnetPrefab("magnet_minus", 2));
 
 		var locked = Prefab("locked_level");
 		Model("cover", locked.transform).transform.localPosition = new Vector3(0f, -0.5f, 0f);
@@ -313,6 +317,151 @@ public static class SceneBuilder {
 		var box = collider.AddComponent<BoxCollider>();
 		box.center = new Vector3(0.5f, 0.5f, 0.5f);
 		box.size = new Vector3(0.9f, 0.9f, 0.9f);
+		return prefab;
+	}
+
+	/// <summary>
+	/// A spring: two one-cell sides, three cells apart at rest and one when compressed, a box
+	/// stretched over both on the tiles' layer, and the centre joint whose body the sides' springs
+	/// hold to (it rides with the tile).
+	/// </summary>
+	static GameObject SpringPrefab(string name) {
+		var prefab = TilePrefab(name);
+		var spring = prefab.AddComponent<Spring>();
+		spring.balancedDistanceBetweenSides = 3f;
+		spring.minDistanceBetweenSides = 1f;
+		spring.boxCollider = prefab.GetComponentInChildren<BoxCollider>(true);
+		spring.boxCollider.size = new Vector3(1f, 0.9f, 0.9f);
+		for (int i = 0; i < 2; i++) {
+			var side = Child("side" + i, prefab.transform).AddComponent<SpringSide>();
+			side.transform.localPosition = new Vector3(i * 3f, 0f, 0f);
+			side.spring = spring;
+			side.expandingDirection = i == 0 ? World.Direction.Left : World.Direction.Right;
+			side.meshTransform = Model("face", side.transform).transform;
+			side.meshTransform.gameObject.layer = tileLayer;
+			var box = side.meshTransform.gameObject.AddComponent<BoxCollider>();
+			box.center = new Vector3(0.5f, 0.5f, 0.5f);
+			box.size = new Vector3(0.9f, 0.9f, 0.9f);
+			side.points = new List<Transform> { Child("inner", side.transform).transform };
+			side.points[0].localPosition = new Vector3(1 - i, 0f, 0f);
+			var outer = Child("outer", side.transform).transform;
+			outer.localPosition = new Vector3(i, 0f, 0f);
+			spring.colliderPoints.Add(outer);
+			spring.sides.Add(side);
+		}
+		spring.originTransform = spring.sides[0].transform;
+		spring.centerJointTransform = Child("center joint", prefab.transform).transform;
+		spring.centerJointTransform.localPosition = new Vector3(1.5f, 0f, 0f);
+		spring.centerJointTransform.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+		spring.centerJointTransform.gameObject.AddComponent<FixedJoint>().connectedBody = prefab.GetComponent<Rigidbody>();
+		return prefab;
+	}
+
+	/// <summary>
+	/// A two-by-two tile whose corner folds in to the middle: a box mesh whose corners the
+	/// handlers' modification points move, a mesh collider on the tiles' layer, a handler on each
+	/// corner (corner0 at the tile's origin, then round by +z), the attention sign and the box
+	/// trigger that must be empty for it to unfold.
+	/// </summary>
+	static GameObject TrianglePrefab(string name) {
+		var prefab = TilePrefab(name);
+		var tile = prefab.GetComponent<Tile>();
+		var triangle = prefab.AddComponent<Triangle>();
+		triangle.meshFilter = tile.meshTransform.GetComponent<MeshFilter>();
+		triangle.meshFilter.sharedMesh = BoxMesh(name, new Vector3(2f, 1f, 2f));
+		var box = prefab.GetComponentInChildren<BoxCollider>(true);
+		triangle.meshCollider = box.gameObject.AddComponent<MeshCollider>();
+		triangle.meshCollider.sharedMesh = triangle.meshFilter.sharedMesh;
+		Object.DestroyImmediate(box);
+
+		var trigger = Child("box", prefab.transform);
+		trigger.layer = ignoredLayer;
+		var triggerBox = trigger.AddComponent<BoxCollider>();
+		triggerBox.isTrigger = true;
+		triggerBox.center = new Vector3(1f, 0.5f, 1f);
+		triggerBox.size = new Vector3(1.8f, 0.8f, 1.8f);
+		triangle.boxTrigger = trigger.AddComponent<BasicTrigger>();
+		triangle.boxTrigger.cullingMask.value = 1 << ignoredLayer;
+		triangle.centerSquare = Model("center square", prefab.transform).transform;
+		triangle.attentionIcon = Child("attention", prefab.transform).AddComponent<TriangleAttentionIcon>();
+		Model("sign", triangle.attentionIcon.transform).AddComponent<BasicIndicator>();
+
+		var end = Child("end", prefab.transform).transform;
+		end.localPosition = new Vector3(1f, 1f, 1f);
+		Vector3[] corners = { Vector3.zero, new Vector3(0f, 0f, 2f), new Vector3(2f, 0f, 2f), new Vector3(2f, 0f, 0f) };
+		for (int i = 0; i < corners.Length; i++) {
+			var handler = Child("corner" + i, prefab.transform).AddComponent<CornerModificationHandler>();
+			handler.transform.localPosition = corners[i];
+			triangle.handlers.Add(handler);
+			var handle = handler.GetComponent<BoxCollider>();
+			handle.center = (end.localPosition - corners[i]) * 0.25f + new Vector3(0f, 0.25f, 0f);
+			handle.size = new Vector3(0.5f, 1f, 0.5f);
+			handler.tile = tile;
+			handler.endPoint = end;
+			handler.squareSignPosition = corners[i] + Vector3.up;
+			handler.indicator = Model("indicator", handler.transform).transform;
+			handler.indicator2 = Model("indicator2", handler.transform).transform;
+			handler.pointIndicator = Model("point indicator", handler.transform).transform;
+			handler.point = Child("point", handler.transform).transform;
+			handler.point.localPosition = Vector3.up;
+			var modification = handler.point.gameObject.AddComponent<ModificationPoint>();
+			modification.meshFilter = triangle.meshFilter;
+			var area = Child("area", handler.point).AddComponent<BoxCollider>();
+			area.center = new Vector3(0f, -0.5f, 0f);
+			area.size = new Vector3(0.2f, 1.2f, 0.2f);
+			modification.selectedArea = area;
+			Set(modification, "initPointLocalPosition", handler.squareSignPosition);
+			modification.SelectVertices();
+		}
+		return prefab;
+	}
+
+	/// <summary>
+	/// A box from the origin to size: its eight corners and twelve triangles.
+	/// </summary>
+	static Mesh BoxMesh(string name, Vector3 size) {
+		var mesh = Named(new Mesh(), name);
+		var vertices = new Vector3[8];
+		for (int i = 0; i < 8; i++) {
+			vertices[i] = Vector3.Scale(size, new Vector3(i & 1, (i >> 1) & 1, (i >> 2) & 1));
+		}
+		mesh.vertices = vertices;
+		mesh.triangles = new[] {
+			0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4,
+			1, 5, 7, 1, 7, 3, 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5
+		};
+		mesh.RecalculateNormals();
+		mesh.RecalculateBounds();
+		return mesh;
+	}
+
+	/// <summary>
+	/// A one-cell magnet tile with a merger on each side: a trigger (out of the door's sight) that
+	/// reaches a little past the side, tagged "Merger", with its active point on the side's middle.
+	/// Mergers join those of the same type.
+	/// </summary>
+	static GameObject MagnetPrefab(string name, int type) {
+		var prefab = TilePrefab(name);
+		prefab.AddComponent<Magnetic>();
+		var directions = new[] { World.Direction.Left, World.Direction.Front, World.Direction.Right, World.Direction.Back };
+		foreach (var direction in directions) {
+			var axis = World.GetVector3(direction);
+			var side = new Vector3(0.5f, 0.5f, 0.5f) + axis * 0.5f;
+			var mergerObject = Child("merger " + direction, prefab.transform);
+			mergerObject.tag = "Merger";
+			mergerObject.layer = ignoredLayer;
+			var box = mergerObject.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.center = side;
+			box.size = new Vector3(axis.x != 0 ? 0.3f : 0.6f, 0.6f, axis.z != 0 ? 0.3f : 0.6f);
+			mergerObject.AddComponent<BasicTrigger>();
+			var merger = mergerObject.AddComponent<Merger>();
+			merger.direction = direction;
+			merger.type = type;
+			merger.matchingMergerType = type;
+			merger.activePoints = new List<Transform> { Child("point", mergerObject.transform).transform };
+			merger.activePoints[0].localPosition = side;
+		}
 		return prefab;
 	}
 

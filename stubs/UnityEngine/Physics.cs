@@ -1,7 +1,7 @@
 // Stands in for the engine's physics, plainly: a non-kinematic rigidbody moves by its velocity
-// each fixed step (forces change the velocity; drag slows it; no gravity, no collision response,
-// joints only hold their settings); colliders have world bounding boxes, from which the frame
-// loop (EngineLoop.cs) raises the trigger messages. Physics raycasts find nothing.
+// each fixed step (forces change the velocity; drag slows it; a configurable joint holds it to its
+// anchor; no gravity, no collision response); colliders have world bounding boxes, from which the
+// frame loop (EngineLoop.cs) raises the trigger messages. Physics raycasts find nothing.
 using System;
 
 namespace UnityEngine {
@@ -79,6 +79,8 @@ public class Rigidbody : Component {
 	public void WakeUp() { }
 
 	internal void Step(float dt) {
+		var joint = GetComponent<ConfigurableJoint>();
+		if (joint != null) joint.Pull(this, dt);
 		velocity = Free(velocity, 2) / (1f + drag * dt);
 		angularVelocity = Free(angularVelocity, 16) / (1f + angularDrag * dt);
 		if (velocity != Vector3.zero) transform.position += velocity * dt;
@@ -168,16 +170,47 @@ public class MeshCollider : Collider {
 	}
 }
 
-// Joints only hold their settings; nothing solves them.
+// A joint's anchor is the point of the connected body where the joint's object was when the body
+// was connected (the engine configures it so by default).
 public class Joint : Component {
-	public Rigidbody connectedBody;
+	Rigidbody _connectedBody;
+	protected Vector3 connectedAnchor;
+
+	public Rigidbody connectedBody {
+		get { return _connectedBody; }
+		set {
+			_connectedBody = value;
+			if (value != null) connectedAnchor = value.transform.InverseTransformPoint(transform.position);
+		}
+	}
 }
 
+// Only held, not solved.
 public class FixedJoint : Joint { }
 
 public class ConfigurableJoint : Joint {
 	public ConfigurableJointMotion xMotion = ConfigurableJointMotion.Free, yMotion = ConfigurableJointMotion.Free, zMotion = ConfigurableJointMotion.Free;
 	public SoftJointLimit linearLimit;
+
+	// Along each of its object's axes: a locked motion keeps the body on the anchor, a limited one
+	// (a limit of 0) pulls it back there by the limit's spring, damped so that it settles, and a
+	// free one leaves it be.
+	internal void Pull(Rigidbody body, float dt) {
+		if (connectedBody == null) return;
+		Vector3 a = connectedBody.transform.TransformPoint(connectedAnchor), position = a, v = Vector3.zero;
+		ConfigurableJointMotion[] motions = { xMotion, yMotion, zMotion };
+		Vector3[] axes = { transform.right, transform.up, transform.forward };
+		for (int i = 0; i < 3; i++) {
+			float offset = Vector3.Dot(body.position - a, axes[i]), speed = Vector3.Dot(body.velocity, axes[i]);
+			if (motions[i] == ConfigurableJointMotion.Locked) offset = speed = 0;
+			else if (motions[i] == ConfigurableJointMotion.Limited)
+				speed -= (linearLimit.spring * offset + 2 * Mathf.Sqrt(linearLimit.spring * body.mass) * speed) * dt / body.mass;
+			position += axes[i] * offset;
+			v += axes[i] * speed;
+		}
+		body.position = position;
+		body.velocity = v;
+	}
 }
 
 }
