@@ -205,7 +205,7 @@ public class Shapist : Singleton<Shapist> {
 	}
 	/// <summary>
 	/// Skips the intro and puts the camera straight at the last started level, or at level 0 when
-	/// that name is unknown.
+	/// that name is unknown, or at the trial's last level when that level is past the paywall.
 	/// </summary>
 	IEnumerator StartGameFast() {
 		if (_logo != null) {
@@ -214,17 +214,10 @@ public class Shapist : Singleton<Shapist> {
 		RenderSettings.fogDensity = 0.0001f;
 		yield return new WaitForSeconds(1f);
 		
-		// Unlike the default start, this does not apply the trial paywall check from
-		// GetLevelOnStart.
+		// Like the default start, this applies the trial paywall check from GetLevelOnStart.
 		_status = Status.Running;
 		//Use last started level
-		string lastStartedLevel = progression.currentLevelName;
-		Level targetLevel = levelManager.GetLevel(lastStartedLevel);
-		if (targetLevel != null) {
-			levelManager.SetLevel(lastStartedLevel);
-		} else {
-			levelManager.SetLevel(0);
-		}
+		levelManager.SetLevel(GetLevelOnStart());
 		if (_cameraController != null) {
 			_cameraController.transform.position = levelManager.currentLevel.cameraCenterPosition;
 			_cameraController.status = CameraController.Status.Busy;

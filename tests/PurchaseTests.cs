@@ -79,6 +79,12 @@ public class PurchaseTests {
 		Assert.Equal(Shapist.levelManager.levelMaterialNotFree.color, BlockColor(SecondPaid));
 		Assert.True(FirstPaid.chapter.avatar.isDim);
 		Assert.False(Shapist.progression.fullGameIsBought);
+
+		// The next start, fast as well, resumes on the trial's last level, not the paid one.
+		Assert.Equal(FirstPaid.name, Shapist.progression.currentLevelName);
+		Game.Start(Shapist.StartStatus.Fast, System.Environment.GetEnvironmentVariable("PLAYERPREFS_PATH"));
+		Game.Run("wait 1.5");
+		Assert.Same(Shapist.levelManager.lastLevelForTrial, Game.Current);
 	}
 
 	[Fact]
