@@ -93,9 +93,9 @@ public class AudioClip : Object { }
 public class AudioSource : Behaviour {
 	public AudioClip clip;
 	public float volume = 1f;
-	public bool isPlaying;
 
-	public void Play() { isPlaying = true; }
+	// There is no sound device: the console is told what plays.
+	public void Play() { System.Console.WriteLine("Sound: " + (clip != null ? clip.name : name)); }
 }
 
 }
