@@ -14,8 +14,8 @@ using Object = UnityEngine.Object;
 /// the code asks for.
 /// </summary>
 public static class SceneBuilder {
-	// The layer of the camera's visible area and the doorway's whoosh box, which the door's
-	// triggers ignore.
+	// The layer of the camera's visible area, the doorway's whoosh box, the magnets' mergers and
+	// the triangle's box trigger, which the door's triggers ignore.
 	public const int ignoredLayer = 2;
 	// Tiles' colliders sit on this layer (src/Gateway.cs, src/GatewayBlock.cs pull layer 9).
 	public const int tileLayer = 9;
@@ -476,8 +476,7 @@ public static class SceneBuilder {
 	}
 
 	static GameObject Root(string name) {
-		var go = new GameObject(name);
-		go.SetActive(false);
+		var go = Prefab(name);
 		roots.Add(go);
 		return go;
 	}
