@@ -114,7 +114,9 @@ public static class SceneBuilder {
 		var chapter2 = ChapterObject("chapter2", levelManager);
 		for (int i = 0; i < names.Count; i++) {
 			var chapter = i < trialLevels ? chapter1 : chapter2;
-			var level = Child(names[i], chapter.transform).AddComponent<Level>();
+			// The editor's scene holds a level editor (with the level manager it requires) first.
+			bool isEditor = i == 0 && startStatus == Shapist.StartStatus.Editor;
+			var level = isEditor ? Child(names[i], chapter.transform).AddComponent<LevelEditor>() : Child(names[i], chapter.transform).AddComponent<Level>();
 			chapter.levels.Add(level);
 			if (i == trialLevels - 1) {
 				levelManager.lastLevelForTrial = level;
@@ -137,6 +139,10 @@ public static class SceneBuilder {
 
 		foreach (var r in roots) {
 			r.SetActive(true);
+		}
+		// The editor's level is built in edit mode, so the scene holds it built from its data.
+		if (chapter1.levels[0] is LevelEditor) {
+			((LevelEditor)chapter1.levels[0]).Load();
 		}
 		return shapist;
 	}

@@ -35,6 +35,10 @@ static class Game {
 		return answer;
 	}
 
+	public static void Near(Vector3 expected, Vector3 actual) {
+		Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
+	}
+
 	public static Level Current {
 		get { return Shapist.levelManager.currentLevel; }
 	}

@@ -26,10 +26,6 @@ public class MechanicsTests {
 		return Host.Find(path).GetComponent<T>();
 	}
 
-	static void Near(Vector3 expected, Vector3 actual) {
-		Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
-	}
-
 	[Fact]
 	public void SpringLaidOutCompressedOpensOnADoubleTapOrAfterItsCompressionTime() {
 		var spring = Play<Spring>("level3", "spring");
@@ -57,13 +53,13 @@ public class MechanicsTests {
 		Game.Run("drag level4/corner0 0.8 0.8\nwait 2");
 		Assert.Equal(Triangle.Status.Triangle, triangle.status);
 		// The corner's top vertex is on the middle of the top: the square's diagonal.
-		Near(new Vector3(1f, 1f, 1f), triangle.meshFilter.mesh.vertices[2]);
+		Game.Near(new Vector3(1f, 1f, 1f), triangle.meshFilter.mesh.vertices[2]);
 
 		Game.Run("drag level4/tile 2 -1\nwait 0.5\ntap level4/triangle\ntap level4/triangle\nwait 1");
 		Assert.Equal(Triangle.Status.Triangle, triangle.status);
 		Game.Run("drag level4/tile -2 1\nwait 0.5\ntap level4/triangle\ntap level4/triangle\nwait 1");
 		Assert.Equal(Triangle.Status.NonTriangle, triangle.status);
-		Near(Vector3.up, triangle.meshFilter.mesh.vertices[2]);
+		Game.Near(Vector3.up, triangle.meshFilter.mesh.vertices[2]);
 	}
 
 	[Fact]
@@ -73,12 +69,12 @@ public class MechanicsTests {
 		Game.Run("drag level5/magnet_plus 2 0\nwait 0.5");
 		Assert.NotNull(a.Union);
 		Assert.Same(a.Union, b.Union);
-		Near(b.transform.position + Vector3.left, a.transform.position);
+		Game.Near(b.transform.position + Vector3.left, a.transform.position);
 
 		Vector3 at = b.transform.position;
 		Game.Run("drag level5/magnet_plus#1 0 -1\nwait 0.5");
-		Near(at + Vector3.back, b.transform.position);
-		Near(at + Vector3.back + Vector3.left, a.transform.position);
+		Game.Near(at + Vector3.back, b.transform.position);
+		Game.Near(at + Vector3.back + Vector3.left, a.transform.position);
 
 		Game.Run("tap level5/magnet_plus\ntap level5/magnet_plus\nwait 1");
 		Assert.Null(a.Union);
@@ -156,7 +152,7 @@ public class MechanicsTests {
 		Assert.Null(m[0].Union);
 		Assert.True(m[1].GetTile().rigidbody.velocity.x < 0f);
 		Touch(m[0], m[1], 0.04f);
-		Near(m[1].transform.position + Vector3.left, m[0].transform.position);
+		Game.Near(m[1].transform.position + Vector3.left, m[0].transform.position);
 		// No union on either side: a new one for both.
 		Assert.NotNull(m[0].Union);
 		Assert.Same(m[0].Union, m[1].Union);
@@ -206,11 +202,11 @@ public class MechanicsTests {
 		collider.layer = 0;
 		tile.transform.localPosition = over;
 		Game.Run("wait 0.6");
-		Near(over, tile.transform.localPosition);
+		Game.Near(over, tile.transform.localPosition);
 		collider.layer = SceneBuilder.tileLayer;
 		tile.dragable.isDragging = true;
 		Game.Run("wait 0.5");
-		Near(over, tile.transform.localPosition);
+		Game.Near(over, tile.transform.localPosition);
 		tile.dragable.isDragging = false;
 		Game.Run("wait 0.5");
 		Assert.True(tile.transform.localPosition.x > 4f);
