@@ -116,7 +116,7 @@ public static class SceneBuilder {
 			var chapter = i < trialLevels ? chapter1 : chapter2;
 			// The editor's scene holds a level editor (with the level manager it requires) first.
 			bool isEditor = i == 0 && startStatus == Shapist.StartStatus.Editor;
-			var level = isEditor ? Child(names[i], chapter.transform).AddComponent<LevelEditor>() : Child(names[i], chapter.transform).AddComponent<Level>();
+			var level = (Level)Child(names[i], chapter.transform).AddComponent(isEditor ? typeof(LevelEditor) : typeof(Level));
 			chapter.levels.Add(level);
 			if (i == trialLevels - 1) {
 				levelManager.lastLevelForTrial = level;
