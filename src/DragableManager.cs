@@ -10,6 +10,7 @@ public class DragableManager : Singleton<DragableManager> {
 
 	// Use this for initialization
 	void Start () {
+		StartCoroutine(UpdateDragablesConstraints());
 	}
 	
     public float updateConstraintsTime = 0.05f;

@@ -9,7 +9,7 @@ public class Layer : MonoBehaviour {
     public List<MeshRenderer> meshRenderers = new List<MeshRenderer>();
     public int index = 0;
     public LayerManager layerManager;
-    public float transparency = 0f;
+    public float transparency = 1f;
     public DoorFrame doorFrame;
     public List<Transform> transforms;
     public Mesh sharedMesh;

@@ -241,8 +241,8 @@ public class LegacyDragable : MonoBehaviour, ISimpleTouchGestures {
                     continue;
                 }
                 var hitInfo = raycaster.Cast(dir, hitDistance);
-                // Counts only hits on this block's own transform within hitDistance.
-                if (hitInfo.hitTransorm == null || hitInfo.hitTransorm != this.transform) {
+                // Counts only hits on other objects within hitDistance, never this block itself.
+                if (hitInfo.hitTransorm == null || hitInfo.hitTransorm == this.transform) {
                     continue;
                 }
                 Debug.Log(hitInfo.hitTransorm);

@@ -407,11 +407,10 @@ public class Level : MonoBehaviour {
                 layer.sharedMesh = mesh;
 
                 // A pooled block of the layer's first basic or solid type supplies the material
-                // for the merged mesh. If the layer has neither type, block is null and reading
-                // its type throws.
+                // for the merged mesh. If the layer has neither type, there is no material.
                 var block = layerData.blocks.Find(b => b.type == 0 || b.type == 1);
                 BasicBlock attachedBlock = null;
-                switch (block.type) {
+                switch (block != null ? block.type : -1) {
                     case 0:
                         attachedBlock = PoolManager.Select<BasicBlock>("basic_block");
                         break;

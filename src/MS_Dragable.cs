@@ -49,8 +49,8 @@ public struct MS_Constraint {
         this.points = new MS_TwoPoints(targetPointGlobal, giverVertexGlobal);
         this.position = this.points.a;
 
-        Vector3 edge1 = giverTransform.TransformPoint(nearestEdge[0]);
-        Vector3 edge2 = giverTransform.TransformPoint(nearestEdge[1]);
+        Vector3 edge1 = giver.meshTransform.TransformPoint(nearestEdge[0]);
+        Vector3 edge2 = giver.meshTransform.TransformPoint(nearestEdge[1]);
         // The edge is normalised so the equality tests below can catch axis-aligned edges;
         // diagonal edges fall through to the sign tests.
         Vector3 edgeVector = Vector3.Normalize(edge1 - edge2);
@@ -60,7 +60,7 @@ public struct MS_Constraint {
         foreach (int triangleIndex in triangleVerticesLocal) {
             Vector3 vertex = giver.mesh.vertices[triangleIndex];
             if (vertex != nearestEdge[0] && vertex != nearestEdge[1]) {
-                meshAngleVertex = giverTransform.TransformPoint(vertex);
+                meshAngleVertex = giver.meshTransform.TransformPoint(vertex);
             }
         }
 
@@ -201,16 +201,12 @@ public struct MS_Constraint {
 
         return result;
     }
-    /// <summary>
-    /// Find returns the default direction when nothing matches, so a request for that default value
-    /// returns true even without a match.
-    /// </summary>
     public bool IsConstrained(World.Direction direction) {
-        return directions.Find(
+        return directions.FindIndex(
             (World.Direction d) => {
                 return d == direction;
             }
-        ) == direction;
+        ) != -1;
     }
 }
 public class MS_Dragable : MonoBehaviour {
@@ -361,9 +357,8 @@ public class MS_Dragable : MonoBehaviour {
             var goInTrigger = colliderInTrigger.gameObject;
             MS_Solid solid = goInTrigger.GetComponent<MS_Solid>();
 
-            // Colliders may sit on a child, so the solid is also looked up on the parent; the
-            // parent must exist.
-            if (solid == null) {
+            // Colliders may sit on a child, so the solid is also looked up on the parent, if any.
+            if (solid == null && goInTrigger.transform.parent != null) {
                 solid = goInTrigger.transform.parent.GetComponent<MS_Solid>();
             }
             // A solid with several colliders in the trigger is checked only once.

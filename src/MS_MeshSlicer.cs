@@ -102,11 +102,9 @@ public class MS_MeshSlicer : MonoBehaviour {
             Vector3 vT1 = originalMesh.vertices[index1];
             Vector3 vT2 = originalMesh.vertices[index2];
 
-            // Find returns a zero vector when nothing matches, so a vertex at the local origin
-            // always counts as included.
-            bool vertex0 = includedVertices.Find((Vector3 iv) => iv == vT0) == vT0;
-            bool vertex1 = includedVertices.Find((Vector3 iv) => iv == vT1) == vT1;
-            bool vertex2 = includedVertices.Find((Vector3 iv) => iv == vT2) == vT2;
+            bool vertex0 = includedVertices.FindIndex((Vector3 iv) => iv == vT0) != -1;
+            bool vertex1 = includedVertices.FindIndex((Vector3 iv) => iv == vT1) != -1;
+            bool vertex2 = includedVertices.FindIndex((Vector3 iv) => iv == vT2) != -1;
 
             if (vertex0 && vertex1 && vertex2) {
                 includedTriangles.Add(index0);

@@ -9,8 +9,8 @@ public struct MS_TwoPoints {
     public MS_TwoPoints(Vector3 pointA, Vector3 pointB) {
         a = pointA;
         b = pointB;
-        distance = Vector3.Distance(a, b);
-        direction = Vector3.Normalize(b - a);
+        distance = Vector3.Distance(pointA, pointB);
+        direction = Vector3.Normalize(pointB - pointA);
     }
 
     public Vector3 a { get; private set; }

@@ -231,8 +231,11 @@ public class Menu : MonoBehaviour
 
     IEnumerator OpenCo()
     {
-        // Progress is saved before currentLevel is cleared below.
-        Shapist.levelManager.currentLevel.SaveProgress();
+        // Progress is saved before currentLevel is cleared below, when a level is current.
+        if (Shapist.levelManager.currentLevel != null)
+        {
+            Shapist.levelManager.currentLevel.SaveProgress();
+        }
 
         Shapist.fpsManager.fixedFramerateIsOff = true;
         status = Status.Openning;

@@ -45,8 +45,8 @@ public class ModificationPoint : MonoBehaviour {
 
 		SetInitLocalPositions ();
 
-		// The area is hidden unless it carries a ModificationPoint itself.
-		if (selectedArea.GetComponent<ModificationPoint>() == null) {
+		// The area, if any, is hidden unless it carries a ModificationPoint itself.
+		if (selectedArea != null && selectedArea.GetComponent<ModificationPoint>() == null) {
 			selectedArea.gameObject.SetActive(false);
 		}
 
@@ -88,29 +88,33 @@ public class ModificationPoint : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Throws on a duplicate index in selectedVertices.
+	/// Offsets of an earlier selection are dropped first. Throws on a duplicate index in
+	/// selectedVertices.
 	/// </summary>
 	private void SetInitLocalPositions () {
+		initVerticesLocalPositions.Clear();
 		foreach (int i in selectedVertices) {
 			initVerticesLocalPositions.Add (i, vertices [i] - initPointLocalPosition);
 		}
 	}
 
 	/// <summary>
-	/// Editor-time selection reads sharedMesh so no instance mesh is created; with no area the
-	/// selection stays empty.
+	/// Editor-time selection reads sharedMesh so no instance mesh is created, and leaves the mesh
+	/// that Update reshapes as it is; with no area the selection stays empty. The offsets are taken
+	/// again for the new selection at the next Update.
 	/// </summary>
 	public void SelectVertices () {
 
 		selectedVertices.Clear();
+		isInitialized = false;
 
-		mesh = meshFilter.sharedMesh;
+		Mesh sharedMesh = meshFilter.sharedMesh;
 		if (selectedArea == null)
 			return;
 
 		selectedArea.gameObject.SetActive(true);
 
-		vertices = mesh.vertices;
+		vertices = sharedMesh.vertices;
 		for (int i = 0; i < vertices.Length; i++) {
 			vertex = vertices[i];
 			Vector3 vertexPosition = meshFilter.transform.TransformPoint (vertex);

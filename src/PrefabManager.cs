@@ -20,12 +20,12 @@ public class PrefabManager : MonoBehaviour
     public Transform GetPrefabTransform(int id)
     {
         PrefabLink link = prefabs.Find(delegate(PrefabLink pl) { return pl.id == id; });
-        return link.prefab;
+        return link ? link.prefab : null;
     }
 
     public Transform GetPrefabTransform(string prefabName)
     {
         PrefabLink link = prefabs.Find(delegate(PrefabLink pl) { return pl.prefab.name == prefabName; });
-        return link.prefab;
+        return link ? link.prefab : null;
     }
 }

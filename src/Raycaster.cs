@@ -177,9 +177,9 @@ public class Raycaster : MonoBehaviour {
         return GetPoint (direction, true);
     }
     /// <summary>
-    /// With matching counts, a direction maps to the point at its index. Otherwise the first point
-    /// is shared, and null is returned when there are no points. A non-local lookup searches the
-    /// global form of targetDirections.
+    /// With matching counts, a direction maps to the point at its index, and one not listed to
+    /// null. Otherwise the first point is shared, and null is returned when there are no points. A
+    /// non-local lookup searches the global form of targetDirections.
     /// </summary>
     public Transform GetPoint (World.Direction direction, bool isLocalDirection) {
         Transform point = null;
@@ -187,13 +187,13 @@ public class Raycaster : MonoBehaviour {
             int index;
             if (isLocalDirection) {
                 index = targetDirections.IndexOf (direction);
-                point = points[index];
+                point = index != -1 ? points[index] : null;
 
             } else {
 
                 index = TargetGlobalDirections.IndexOf (direction);
             }
-            point = points[index];
+            point = index != -1 ? points[index] : null;
         } else if (points.Count >= 1) {
             point = points[0];
         }

@@ -93,7 +93,7 @@ public class RotationHandler : MonoBehaviour
 
             if (Physics.Raycast(ray, out hit))
             {
-                if (hit.rigidbody != rigidbody && !isCloseToJoint)
+                if (hit.rigidbody != tileTransform.rigidbody && !isCloseToJoint)
                 {
 
                     Singleton<JointManager>.Instance.DisconnectJoint(joint);

@@ -168,7 +168,7 @@ public class Tile : MonoBehaviour
 
         if (!isSelected) {
             // Layer 9 contacts pass the affected state along from an affected neighbour; the list
-            // is cleared each frame and refilled by OnCollisionEnter.
+            // is cleared each frame and refilled by OnCollisionEnter and OnCollisionStay.
             if (collisions.Find((c) => c.gameObject.layer == 9) != null) {
                 foreach (var collision in collisions) {
                     var tile = collision.gameObject.GetComponent<Tile>();
@@ -268,6 +268,12 @@ public class Tile : MonoBehaviour
         // since the last Update.
         collisionCount++;
         
+        if (collisions.Find((c) => c == collision) == null) {
+            collisions.Add(collision);
+        }
+    }
+
+    void OnCollisionStay(Collision collision) {
         if (collisions.Find((c) => c == collision) == null) {
             collisions.Add(collision);
         }
@@ -435,7 +441,8 @@ public class Tile : MonoBehaviour
 
             Color colorCurrent = HSBColor.ToColor(hsbColorCurrent);
 
-            Material mat = new Material(meshTransform.renderer.sharedMaterial);
+            // The renderer's own copy is made once and then reused, not a new material a frame.
+            Material mat = meshTransform.renderer.material;
 
             mat.color = colorCurrent;
 
@@ -555,6 +562,7 @@ public class Tile : MonoBehaviour
 
         if (!isInstalled)
             return;
+        isInstalled = false;
         foreach (var mec in mechanics) {
             mec.Uninstall();
         }
@@ -568,8 +576,7 @@ public class Tile : MonoBehaviour
     }
 
     /// <summary>
-    /// Mechanics are reinstalled after the reset, while the tile itself stays marked installed
-    /// since Uninstall does not clear the flag.
+    /// Mechanics are reinstalled after the reset, and the tile is marked installed again.
     /// </summary>
     public void ResetAndPlay() {
 
@@ -579,6 +586,7 @@ public class Tile : MonoBehaviour
         foreach (var mec in mechanics) {
             mec.Install();
         }
+        isInstalled = true;
     }
 
     #endregion

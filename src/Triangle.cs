@@ -372,7 +372,7 @@ public class Triangle : BaseTileMechanics
         {
             if (h == handler)
             {
-                h.MovePointInstantly(new Vector3(1, 1, 1));
+                h.MovePointInstantly(h.endPointLocalPosition);
             }
         }
 

@@ -38,6 +38,7 @@ public class TriangleAttentionIcon : MonoBehaviour {
     public void Uninstall() {
         Initialize();
         indicator.SetActive(false, 0);
+        triangle = null;
         
     }
 

@@ -112,12 +112,17 @@ public class EditorTests {
 	}
 
 	[Fact]
-	public void SavedGatewayBlockKeepsItsSuckingDirection() {
+	public void SavedGatewayBlockKeepsItsSuckingDirectionAndALayerOfThemAloneIsBuilt() {
 		var editor = StartEditor();
 		try {
 			SaveAs(editor, "level6", e => e.GetComponentInChildren<GatewayBlock>().suckingDirection = World.Direction.Back);
 			editor.Load();
 			Assert.Equal(World.Direction.Back, editor.GetComponentInChildren<GatewayBlock>().suckingDirection);
+
+			SaveAs(editor, "level6", e => e.layers[0].blocks.RemoveAll(b => !(b is GatewayBlock)));
+			var level = new GameObject("saved").AddComponent<Level>();
+			level.CreateEmptyStructure();
+			Assert.Equal(2, level.layers.Count);
 		} finally {
 			File.Delete(DataFile("saved"));
 		}

@@ -59,6 +59,8 @@ public class LevelTests {
 		raycaster.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
 		Assert.Equal(World.Direction.Front, raycaster.GetGlobalDirection(World.Direction.Left));
 		Assert.Equal(World.Direction.Right, raycaster.GetGlobalDirection(World.Direction.Front));
+		// A direction with no point of its own turns with the raycaster itself.
+		Assert.Equal(-raycaster.transform.forward, raycaster.GetVector3(World.Direction.Back));
 	}
 
 	[Fact]

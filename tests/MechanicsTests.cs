@@ -63,6 +63,40 @@ public class MechanicsTests {
 	}
 
 	[Fact]
+	public void TriangleBackFromItsPoolFoldsAgainWhenItsLevelIsPlayedAgain() {
+		var played = Play<Triangle>("level4", "triangle");
+		Game.Run("key Escape\nwait 1\ntap level3\nwait 1.5\nkey Escape\nwait 1\ntap level4\nwait 1.5");
+		var triangle = Host.Find("level4/triangle").GetComponent<Triangle>();
+		Assert.Equal("level4", Game.Current.name);
+		Assert.Equal(Level.Status.Active, Game.Current.status);
+		Assert.Same(played, triangle);
+		Game.Run("drag level4/corner0 0.8 0.8\nwait 2");
+		Assert.Equal(Triangle.Status.Triangle, triangle.status);
+	}
+
+	/// <summary>
+	/// A corner's point reshapes the vertices its area holds: a new selection, or none without an
+	/// area, is taken up at the next update.
+	/// </summary>
+	[Fact]
+	public void CornerPointTakesUpANewVertexSelectionOrNone() {
+		var triangle = Play<Triangle>("level4", "triangle");
+		var point = triangle.handlers[0].point.GetComponent<ModificationPoint>();
+		var selected = new System.Collections.Generic.List<int>(point.selectedVertices);
+		point.selectedArea.transform.position = triangle.handlers[1].point.position;
+		point.SelectVertices();
+		Game.Run("wait 0.1");
+		Assert.NotEmpty(point.selectedVertices);
+		Assert.NotEqual(selected, point.selectedVertices);
+		Assert.False(point.selectedArea.gameObject.activeSelf);
+
+		point.selectedArea = null;
+		point.SelectVertices();
+		Game.Run("wait 0.1");
+		Assert.Empty(point.selectedVertices);
+	}
+
+	[Fact]
 	public void MagnetsOfATypeSnapAndMoveAsOneTillADoubleTapAndOtherTypesPushApart() {
 		var a = Play<Magnetic>("level5", "magnet_plus");
 		var b = Host.Find("level5/magnet_plus#1").GetComponent<Magnetic>();

@@ -50,6 +50,9 @@ public class MenuTests {
 		Assert.False(menu.menuButton.isSet || menu.resetButton.isSet);
 		Assert.True(menu.buyTextButton.isSet && menu.restoreTextButton.isSet && menu.noSignalButton.isSet);
 		Assert.NotEqual(new Vector3(999f, 999f, 999f), menu.buyTextButton.transform.position);
+		// Tapped again with the menu open, so with no level current, it opens the overview again.
+		Game.Run("tap menu_button\nwait 3");
+		Assert.Equal(Menu.Status.Open, menu.status);
 	}
 
 	[Fact]

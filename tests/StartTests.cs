@@ -95,7 +95,12 @@ public class StartTests {
 	[Fact]
 	public void TileDraggedBackBeforeTheUnlockTimeKeepsTheDoorLocked() {
 		Game.Start(Shapist.StartStatus.Fast);
-		Game.Run("wait 1.5\ndrag level1/tile 2 0\nwait 0.6\ndrag level1/tile -2 0\nwait 2");
+		Game.Run("wait 1.5\ndrag level1/tile 2 0\nwait 0.1");
+		// The saturation fades of the drags recolour one material of the tile's own.
+		Renderer body = Game.Current.tiles[0].meshTransform.renderer;
+		Material material = body.sharedMaterial;
+		Game.Run("wait 0.5\ndrag level1/tile -2 0\nwait 2");
+		Assert.Same(material, body.sharedMaterial);
 		Assert.True(Game.Current.door.triggersB.Exists(t => t.colliders.Count > 0));
 		Assert.Equal(Door.Status.Locked, Game.Current.door.status);
 	}
