@@ -369,7 +369,7 @@ public class Door : MonoBehaviour {
 
 	void SetColor(Color color) {
 		// A coroutine cannot start on an inactive object, so the colour is set at once.
-		if (gameObject.activeSelf) {
+		if (gameObject.activeInHierarchy) {
 			StartCoroutine (ChangeColorToCo (color));
 		} else {
 			meshRenderer.material.color = color;

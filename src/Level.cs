@@ -932,10 +932,12 @@ public class Level : MonoBehaviour {
 
         if (buyButton != null) {
             PoolManager.Despawn(buyButton.gameObject);
+            buyButton = null;
         }
 
         if (levelDot != null) {
             PoolManager.Despawn(levelDot);
+            levelDot = null;
         }
 
         // The level returns under its chapter after deconstruction, whatever parent it had while

@@ -151,7 +151,7 @@ public class LevelEditor : Level
 					option.name = "triangle_introduction";
 					option.value = "true";
 					
-					tileData.options = new List<OptionData>();
+					tileData.options = tileData.options ?? new List<OptionData>();
 					tileData.options.Add(option);
 				}
 				
@@ -161,7 +161,7 @@ public class LevelEditor : Level
 					option.name = "magnetic_introduction";
 					option.value = "true";
 					
-					tileData.options = new List<OptionData>();
+					tileData.options = tileData.options ?? new List<OptionData>();
 					tileData.options.Add(option);
 				}
 				

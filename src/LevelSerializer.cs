@@ -39,6 +39,7 @@ public class LevelSerializer
         if (loadedData == null)
         {
             Debug.LogWarning("Not able to serialize a file in a following path: " + loadFilePath);
+            return null;
         }
 
         Vector3 position = loadedData.door.transform.position;

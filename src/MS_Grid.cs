@@ -157,11 +157,11 @@ public class MS_Grid : Singleton<MS_Grid> {
         if (aligningPoint != Vector3.zero) {
             Vector3 distanceVector = newPos - aligningPoint;
             newPos = body.position + distanceVector;
+            currentPos = body.position;
         }
 
 
-        // body.rotation.y is the quaternion component, not an angle in degrees.
-        if (currentPos == newPos && body.rotation.y % GridAngle == 0) {
+        if (currentPos == newPos && (float)Math.Round(body.rotation.eulerAngles.y, 4) % GridAngle == 0) {
             return Vector3.zero;
         }
         return newPos;

@@ -364,7 +364,7 @@ public class Merger : MonoBehaviour {
 				return true;
 			}
 
-			hitDown = hitDirections[hitDirections.Count-1];
+			hitDown = hitDirections.OrderBy(h => h.distance).First();
 
 			point = hitDown.collider.ClosestPointOnBounds (hitDown.point + directionVector * 10);
 			point -= dirVectorScaledByHalf;

@@ -8,7 +8,7 @@ public class PrefabSerializer
     public static void SaveData(LevelData data)
     {
         XmlSerializer xml = new XmlSerializer(typeof(LevelData));
-        FileStream file = new FileStream(Application.dataPath + "/Resources/Prefabs/" + data.id + ".xml", FileMode.Create);
+        using FileStream file = new FileStream(Application.dataPath + "/Resources/Prefabs/" + data.id + ".xml", FileMode.Create);
 
         xml.Serialize(file, data);
         
@@ -18,7 +18,7 @@ public class PrefabSerializer
     public static LevelData LoadData(int id)
     {
         XmlSerializer xml = new XmlSerializer(typeof(LevelData));
-        FileStream file = new FileStream(Application.dataPath + "/Resources/Prefabs/" + id + ".xml", FileMode.Open);
+        using FileStream file = new FileStream(Application.dataPath + "/Resources/Prefabs/" + id + ".xml", FileMode.Open);
 
         LevelData data = xml.Deserialize(file) as LevelData;
 

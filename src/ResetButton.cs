@@ -26,7 +26,7 @@ public class ResetButton : MonoBehaviour {
         if (Shapist.status != Shapist.Status.Running) {
             return;
         }
-        if (Shapist.levelManager.currentLevel && Shapist.levelManager.currentLevel.status != Level.Status.Active) {
+        if (!Shapist.levelManager.currentLevel || Shapist.levelManager.currentLevel.status != Level.Status.Active) {
             return;
         }
         if (isReseting || Shapist.menu.status == Menu.Status.Openning) {

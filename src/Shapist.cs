@@ -302,7 +302,7 @@ public class Shapist : Singleton<Shapist> {
 			targetPosition = cameraController.transform.position - direction * (distance * 2f);
 		} else if (menu.status != Menu.Status.Closed) {
 			Chapter chapter = menu.GetClosestChapterToCamera();
-			Vector3 depth = cameraController.transform.forward * 100f;
+			Vector3 depth = cameraController.transform.position + cameraController.transform.forward * 100f;
 			Vector3 shift = new Vector3(chapter.transform.position.x + 20f,
 			                            depth.y,
 			                            depth.z);
@@ -364,14 +364,14 @@ public class Shapist : Singleton<Shapist> {
 		}
 	}
 	/// <summary>
-	/// Each frame moves fog density a quarter-second's frame time toward the target, so the
-	/// approach slows as it nears the target.
+	/// Over a quarter second, each frame moves fog density toward the target by a growing share of
+	/// the gap, the last one onto the target.
 	/// </summary>
 	IEnumerator SetFog(float fogDensity) {
 		float smooth = 0f;
 		while (smooth <= 1f) {
 			yield return new WaitForEndOfFrame();
-			smooth = Time.deltaTime * 4f;
+			smooth += Time.deltaTime * 4f;
 			RenderSettings.fogDensity = Mathf.Lerp(RenderSettings.fogDensity, fogDensity, smooth);
 		}
 	}

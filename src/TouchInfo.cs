@@ -13,12 +13,13 @@ public struct TouchInfo {
         Set(touch);
     }
     /// <summary>
-    /// Only these four fields are copied. deltaPosition and deltaTime keep their earlier values,
-    /// which are zero after the constructor.
+    /// Only these five fields are copied. deltaPosition keeps its earlier value, which is zero after
+    /// the constructor.
     /// </summary>
     public void Set(Touch touch) {
         fingerId = touch.fingerId;
         position = touch.position;
+        deltaTime = touch.deltaTime;
         tapCount = touch.tapCount;
         phase = touch.phase;
     }

@@ -254,6 +254,7 @@ public class Triangle : BaseTileMechanics
     /// </summary>
     public override void Uninstall()
     {
+        isInstalled = false;
         MakeNonTriangleImmediately();
         attentionIcon.Uninstall();
     }
