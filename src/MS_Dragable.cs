@@ -20,7 +20,6 @@ public struct MS_Constraint {
         var recipientTransform = recipient.transform;
 
         this.giver = giver;
-        var giverTransform = giver.transform;
 		
 		directions = new List<World.Direction>();
         values = new List<float>();
