@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Holds a numeric type value; nothing in these files reads it.
+/// A door frame; its type is the number in its pool's name (door_frameN), kept in the level data.
 /// </summary>
 public class DoorFrame : MonoBehaviour {
     public int type = 1;
