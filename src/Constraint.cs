@@ -33,7 +33,7 @@ public class Constraint : MonoBehaviour {
     /// </summary>
     public static Constraint Create(World.Direction constrainedDirection, LegacyDragable target = null, object constrainedByObject = null, bool isTimeless = false) {
         Constraint constraint = null;
-        if (SingletonMonoBehaviour<Stool.PoolManager>.isDefined && (constraint = PoolManager.Select<Constraint>("constraint")) != null) {
+        if (PoolManager.isDefined && (constraint = PoolManager.Select<Constraint>("constraint")) != null) {
             constraint.Initialize();
             constraint.poolObject.isSpawned = true;
         } else {

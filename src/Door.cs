@@ -84,7 +84,7 @@ public class Door : MonoBehaviour {
 				&& !isUnlockedOnce) {
                 isUnlockedOnce = true;
 
-				if (Singleton<Shapist>.isDefined &&
+				if (Shapist.isDefined &&
 					Shapist.soundManager != null) {
 					SoundManager.Play("door_free");
 				}
@@ -233,7 +233,7 @@ public class Door : MonoBehaviour {
 	IEnumerator OpenCo(Vector3 hitPosition) {
         level.SaveProgress();
 
-		if (Singleton<Shapist>.isDefined &&
+		if (Shapist.isDefined &&
 			Shapist.soundManager != null) {
 			SoundManager.Play("door_open");
 		}
@@ -279,7 +279,7 @@ public class Door : MonoBehaviour {
 
 			// Debris is built 100 units above the next level's height, at the doorway's x and z,
 			// and never for the final level.
-			if (Singleton<DebrisManager>.isDefined
+			if (DebrisManager.isDefined
 				&& Shapist.levelManager.levels[Shapist.levelManager.levels.Count - 1] != Shapist.levelManager.currentLevel
 				) {
 			
@@ -326,7 +326,7 @@ public class Door : MonoBehaviour {
 			LeanTween.move(Shapist.cameraController.gameObject, Shapist.levelManager.currentLevel.cameraCenterPosition, cameraTravelToLevelDuration, hash);
 			yield return new WaitForSeconds(cameraTravelToLevelDuration);
 
-            if (Singleton<DebrisManager>.isDefined) {
+            if (DebrisManager.isDefined) {
                 DebrisManager.DeconstructAll();
             }
         }

@@ -57,9 +57,9 @@ public class DragManager : Singleton<DragManager> {
     /// </summary>
     public static bool isActive {
         get {
-            return Singleton<DragManager>.Instance.isActiveCached;
+            return Instance.isActiveCached;
         } set {
-            Singleton<DragManager>.Instance.isActiveCached = value;
+            Instance.isActiveCached = value;
         }
     }
 }

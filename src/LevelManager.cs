@@ -63,7 +63,7 @@ public class LevelManager : MonoBehaviour
 			// With looping off the first level has no predecessor; with looping on it wraps to the
 			// last.
 			if (currentLevel == levels.First()) {
-				if (!Singleton<Shapist>.Instance.levelsAreLooped) {
+				if (!Shapist.Instance.levelsAreLooped) {
 					return null;
 				}
 					
@@ -121,7 +121,7 @@ public class LevelManager : MonoBehaviour
 		int currentLevelIndex = levels.IndexOf(currentLevel);
 		if (currentLevel == levels.Last())
 		{
-			if (!Singleton<Shapist>.Instance.levelsAreLooped) {
+			if (!Shapist.Instance.levelsAreLooped) {
 				Debug.LogWarning("You couldn't go to the next level, becouse the current level is the last one.");
 				return;
 			} else {

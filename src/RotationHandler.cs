@@ -96,7 +96,7 @@ public class RotationHandler : MonoBehaviour
                 if (hit.rigidbody != tileTransform.rigidbody && !isCloseToJoint)
                 {
 
-                    Singleton<JointManager>.Instance.DisconnectJoint(joint);
+                    JointManager.Instance.DisconnectJoint(joint);
                     tile.isSelected = false;
                 }
             }
@@ -104,7 +104,7 @@ public class RotationHandler : MonoBehaviour
             {
                 if (!isCloseToJoint)
                 {
-                    Singleton<JointManager>.Instance.DisconnectJoint(joint);
+                    JointManager.Instance.DisconnectJoint(joint);
                     tile.isSelected = false;
                 }
             }
