@@ -113,11 +113,11 @@ public class BuyButton : MonoBehaviour
     IEnumerator ShowSignalWaves ()
     {
 		// Three pulses 0.4 s and 0.3 s apart, placed 0.05 units above the button.
-		IconManager.Show (1, transform.position + Vector3.down * 0.05f * -1f);
+		IconManager.Show (IconManager.Type.SignalWave, transform.position + Vector3.down * 0.05f * -1f);
 		yield return new WaitForSeconds(0.4f);
-		IconManager.Show (1, transform.position + Vector3.down * 0.05f * -1f);
+		IconManager.Show (IconManager.Type.SignalWave, transform.position + Vector3.down * 0.05f * -1f);
 		yield return new WaitForSeconds(0.3f);
-		IconManager.Show (1, transform.position + Vector3.down * 0.05f * -1f);
+		IconManager.Show (IconManager.Type.SignalWave, transform.position + Vector3.down * 0.05f * -1f);
 
     }
 
@@ -127,7 +127,7 @@ public class BuyButton : MonoBehaviour
        // are skipped while buying or offline.
        while (!Shapist.progression.fullGameIsBought && !Shapist.progression.fullGameIsPreBought && !Shapist.progression.fullGameIsBought) {
             if (!isBuying && Shapist.connectionIsOn) {
-                IconManager.Show (2, transform.position + Vector3.down * 0.05f * -1f);
+                IconManager.Show (IconManager.Type.Wave, transform.position + Vector3.down * 0.05f * -1f);
             }
             yield return new WaitForSeconds (wavesFrequency);
         }
@@ -178,7 +178,7 @@ public class BuyButton : MonoBehaviour
     IEnumerator RemoveCo ()
     {
     	LeanTween.alpha(coin, 0, 0.25f);
-		IconManager.Show (1, transform.position + Vector3.down * 0.05f * -1f);
+		IconManager.Show (IconManager.Type.SignalWave, transform.position + Vector3.down * 0.05f * -1f);
 
 		yield return new WaitForSeconds (2);
 		

@@ -12,8 +12,8 @@ public static class IconManager {
 		Wave
 	}
 
-	public static void Show(int type, Vector3 position) {
-		Show((Type)type, position, null);
+	public static void Show(Type type, Vector3 position) {
+		Show(type, position, null);
 	}
 
 	public static void Show(Type type, Vector3 position, Transform parent) {
