@@ -117,7 +117,7 @@ public class CornerModificationHandler : MonoBehaviour, ISimpleTouchGestures {
 			// A target set by ReachTargetPosition is held until it is reached or the player grabs
 			// the corner.
 			if (IsCloseToHighPriorityPosition || dragable.isDragging) {
-				isReachingTargetPosition = false;;
+				isReachingTargetPosition = false;
 			}
 
 			MovePoint(targetPointPosition);

@@ -267,7 +267,7 @@ public class Door : MonoBehaviour {
 
             // After NextLevel, this checks whether the new current level is the last in the list.
             if (Shapist.levelManager.levels[Shapist.levelManager.levels.Count - 1] == Shapist.levelManager.currentLevel) {
-                TreatLevel treatLevel = Shapist.levelManager.currentLevel is TreatLevel ? (TreatLevel)Shapist.levelManager.currentLevel : null;
+                TreatLevel treatLevel = Shapist.levelManager.currentLevel as TreatLevel;
                 if (treatLevel != null) {
                     treatLevel.isTreatOpenedOnConstruction = true;
                 }

@@ -58,7 +58,7 @@ public class LegacyDragable : MonoBehaviour, ISimpleTouchGestures {
             }
             // Constraints are rebuilt only when a modern dragable exists and is active; otherwise
             // every point is cleared.
-            bool isActive = modernDragable != null && modernDragable.isActive ? true : false;
+            bool isActive = modernDragable != null && modernDragable.isActive;
             if (isCheckingForMovementConstraints && isActive) {
                 UpdateConstraints();
             }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 using TouchScript.Gestures;
-using System;
 using Stool;
 
 public class Level : MonoBehaviour {
@@ -66,7 +65,7 @@ public class Level : MonoBehaviour {
         tiles.RemoveAll(t => t == null);
 
         // Only an active level has live tiles; every other state marks them as dummies.
-        bool isDummy = status == Status.Active ? false : true;
+        bool isDummy = status != Status.Active;
         foreach (var t in tiles) {
             t.isDummy = isDummy;
         }
@@ -291,9 +290,9 @@ public class Level : MonoBehaviour {
         
 
         if (!value) {
-            // The comparison with false is an implicit Unity bool conversion, so destroyed springs
-            // count as absent. Touch is suspended only when no tile has a spring.
-            var noSprings = tiles.FindIndex(t => t.spring != false) == -1;
+            // By Unity's null rule destroyed springs count as absent. Touch is suspended only when
+            // no tile has a spring.
+            var noSprings = tiles.FindIndex(t => t.spring != null) == -1;
             if (noSprings) {
                 MakeTilesUnaffectedByTouchForSec(0.5f);
                 
@@ -441,7 +440,7 @@ public class Level : MonoBehaviour {
 
         tapGesture = this.gameObject.AddComponent<TapGesture>();
         if (tapGesture != null) {
-            tapGesture.StateChanged += new EventHandler<GestureStateChangeEventArgs>(OnTapHandler);
+            tapGesture.StateChanged += OnTapHandler;
         }
 
         hasEmptyStructure = true;

@@ -277,7 +277,7 @@ public class Menu : MonoBehaviour
             if (Shapist.isDefined && Shapist.soundManager != null) SoundManager.Play("menu_goto_menu");
             float zoomoutFromLevelTime = 0.8f;
 
-            LeanTween.move(cameraController.gameObject.gameObject, prevOpenedLevel.centerPosition + Vector3.up * heightAboveLevels, zoomoutFromLevelTime, optional);
+            LeanTween.move(cameraController.gameObject, prevOpenedLevel.centerPosition + Vector3.up * heightAboveLevels, zoomoutFromLevelTime, optional);
             // The camera is snapped to the level's camera point at once, and the tween then moves
             // it from there up to heightAboveLevels over the level's center.
             cameraController.transform.position = prevOpenedLevel.cameraCenterPosition;
@@ -314,7 +314,7 @@ public class Menu : MonoBehaviour
 
             float zoomoutFromLevelTime = 0.8f;
 
-            LeanTween.move(cameraController.gameObject.gameObject, Shapist.levelManager.currentLevel.centerPosition + Vector3.up * heightAboveLevels, zoomoutFromLevelTime, optional);
+            LeanTween.move(cameraController.gameObject, Shapist.levelManager.currentLevel.centerPosition + Vector3.up * heightAboveLevels, zoomoutFromLevelTime, optional);
         
             Shapist.levelManager.currentLevel.status = Level.Status.Inactive;
             Shapist.levelManager.currentLevel = null;

@@ -28,7 +28,7 @@ public class MenuButtonAsSatellite : MenuButton
 	
 	public void Show()
 	{
-		if (isShown != null && isShown == true) {
+		if (isShown == true) {
 			return;
 		}	
 		isShown = true;
@@ -60,7 +60,7 @@ public class MenuButtonAsSatellite : MenuButton
 	}
 	
 	private IEnumerator HideCo() {
-		if (isShown != null && isShown == false) {
+		if (isShown == false) {
 			yield break;
 		}	
 		isShown = false;

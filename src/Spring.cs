@@ -408,13 +408,13 @@ public class Spring : BaseTileMechanics
         }
 
         if (
-            (float)Math.Round((sides.Last().directionFromOtherSide.x),2) != 0
+            Math.Round(sides.Last().directionFromOtherSide.x, 2) != 0
             )
         {
             expandingAxis = ExpandingAxis.x;
         }
         else if(
-            (float)Math.Round((sides.Last().directionFromOtherSide.z)) != 0
+            Math.Round(sides.Last().directionFromOtherSide.z) != 0
         )
         {
             expandingAxis = ExpandingAxis.z;

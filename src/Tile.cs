@@ -287,8 +287,6 @@ public class Tile : MonoBehaviour
 
     #region install/uninstall
 
-    static System.Predicate<Collision> hm;
-
     bool _isDummy;
 
     public bool isDummy {

@@ -17,7 +17,7 @@ public class TreatCake : Treat
 	
 	public override void Show()
 	{
-		if (isShown != null && isShown == true) {
+		if (isShown == true) {
 			return;
 		}	
 		isShown = true;
@@ -32,7 +32,7 @@ public class TreatCake : Treat
 	
 	public override void Hide()
 	{
-		if (isShown != null && isShown == false) {
+		if (isShown == false) {
 			return;
 		}	
 		isShown = false;

@@ -275,7 +275,7 @@ public class TreatLevel : Level
     {
         get
         {
-            return new Vector3(0, 0, 0);
+            return Vector3.zero;
         }
     }
 
