@@ -281,8 +281,8 @@ public class LegacyDragable : MonoBehaviour, ISimpleTouchGestures {
         newConstraintPoints.Add(constraintPoint);
     }
 
-    public void AddConstraintAfterUpdate(World.Direction constraint, LegacyDragable target = null, object constrainedByObject = null) {
-        newConstraints.Add(Constraint.Create(constraint, target, constrainedByObject));
+    public void AddConstraintAfterUpdate(World.Direction constrainedDirection, LegacyDragable target = null, object constrainedByObject = null) {
+        newConstraints.Add(Constraint.Create(constrainedDirection, target, constrainedByObject));
     }
 
     private bool _isActive = true;

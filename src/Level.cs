@@ -218,9 +218,9 @@ public class Level : MonoBehaviour {
             // a block's corner to its middle: for blocks running from x 0 to 4, the center x is 0
             // + 2 + 0.5 = 2.5.
             if (localCenterCached == Vector3.zero) {
-                int index = levelData.layers.Count - 1;
-                Vector3 rt = this.GetRightTopBlockLocalPosition(index);
-                Vector3 lb = this.GetLeftBottomLocalPosition(index);
+                int topLayerIndex = levelData.layers.Count - 1;
+                Vector3 rt = this.GetRightTopBlockLocalPosition(topLayerIndex);
+                Vector3 lb = this.GetLeftBottomLocalPosition(topLayerIndex);
                 localCenterCached = lb + (rt - lb) * 0.5f + new Vector3(0.5f, 0f, 0.5f);
             }
             return localCenterCached;
@@ -431,10 +431,10 @@ public class Level : MonoBehaviour {
         }
         // The tap trigger area is a 10-unit-high box resting on the level's center. Its footprint
         // is resized in Construct.
-        float height2 = 10f;
+        float selectAreaHeight = 10f;
         selectArea = this.gameObject.AddComponent<BoxCollider>();
-        selectArea.center = this.centerLocalPosition + (Vector3.up * height2 * 0.5f);
-        selectArea.size = new Vector3(10f, height2, 10f);
+        selectArea.center = this.centerLocalPosition + (Vector3.up * selectAreaHeight * 0.5f);
+        selectArea.size = new Vector3(10f, selectAreaHeight, 10f);
         selectArea.isTrigger = true;
         selectArea.enabled = false;
 
@@ -537,9 +537,9 @@ public class Level : MonoBehaviour {
     public virtual Vector3 GetSize() {
         // The size is measured from the top layer's outermost blocks plus one cell. Blocks from 0
         // to 4 give a width of 5.
-        int index = levelData.layers.Count - 1;
-        Vector3 right_top = GetRightTopBlockLocalPosition(index);
-        Vector3 left_bottom = GetLeftBottomLocalPosition(index);
+        int topLayerIndex = levelData.layers.Count - 1;
+        Vector3 right_top = GetRightTopBlockLocalPosition(topLayerIndex);
+        Vector3 left_bottom = GetLeftBottomLocalPosition(topLayerIndex);
         Vector3 size = right_top - left_bottom;
         return new Vector3(size.x + 1f, levelData.layers.Count, size.z + 1f);
     }
@@ -969,8 +969,8 @@ public class Level : MonoBehaviour {
         ResetProgress();
 
         if (tiles != null) {
-            var tilesToDelete = tiles.ToArray();
-            foreach (var tile in tilesToDelete) {
+            var tilesToReset = tiles.ToArray();
+            foreach (var tile in tilesToReset) {
                 tile.ResetAndPlay();
             }
         }
@@ -1047,9 +1047,9 @@ public class Level : MonoBehaviour {
                 // A spring also counts as compressed when its two sides are closer than 2.95
                 // units, even if isCompressed is false at save time.
                 if (tile.spring.isCompressed || tile.spring.GetDistanceBetweenSides() < 2.95f) {
-                    var option1 = new JSONObject();
-                    option1.AddField("spring_compression", true);
-                    progressOptions.Add(option1);
+                    var progressOption = new JSONObject();
+                    progressOption.AddField("spring_compression", true);
+                    progressOptions.Add(progressOption);
 
                     option = new OptionData();
                     option.name = "spring_compression";
@@ -1058,9 +1058,9 @@ public class Level : MonoBehaviour {
             } else if (tile.triangle != null && tile.triangle.status == Triangle.Status.Triangle && tile.triangle.activeHandler != null) {
 
                 var index = tile.triangle.handlers.IndexOf(tile.triangle.activeHandler);
-                var option1 = new JSONObject();
-                option1.AddField("triangle_active_handler", index);
-                progressOptions.Add(option1);
+                var progressOption = new JSONObject();
+                progressOption.AddField("triangle_active_handler", index);
+                progressOptions.Add(progressOption);
 
                 option = new OptionData();
                 option.name = "triangle_active_handler";

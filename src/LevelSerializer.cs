@@ -19,9 +19,9 @@ public class LevelSerializer
     {
         string loadFilePath = "Levels/Data/" + name;
 
-        TextAsset fileString = Resources.Load(loadFilePath) as TextAsset;
+        TextAsset textAsset = Resources.Load(loadFilePath) as TextAsset;
 
-        if (fileString == null)
+        if (textAsset == null)
         {
             Debug.LogWarning("File not found in a following path: " + loadFilePath);
             return null;
@@ -31,7 +31,7 @@ public class LevelSerializer
 
         LevelData loadedData = null;
 
-        using (TextReader reader = new StringReader(fileString.text))
+        using (TextReader reader = new StringReader(textAsset.text))
         {
             loadedData = xml.Deserialize(reader) as LevelData;
         }

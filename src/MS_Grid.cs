@@ -74,11 +74,11 @@ public class MS_Grid : Singleton<MS_Grid> {
 	}
 
     public static void AlignTransformToGrid(Transform transfrom) {
-        var gridValue = GridValue;
+        var gridX = GridValue;
         // Both axes use the same grid step.
-        var gridNormal = GridValue;
+        var gridZ = GridValue;
 
-        Vector3 alignedPosition = new Vector3(Mathf.Round(transfrom.position.x / gridValue) * gridValue, transfrom.position.y, Mathf.Round(transfrom.position.z / gridNormal) * gridNormal);
+        Vector3 alignedPosition = new Vector3(Mathf.Round(transfrom.position.x / gridX) * gridX, transfrom.position.y, Mathf.Round(transfrom.position.z / gridZ) * gridZ);
 
         // Moves only part of the way each call, so snapping is eased over several fixed steps.
         transfrom.position = Vector3.Lerp(transfrom.position, alignedPosition, Time.fixedDeltaTime * 3);

@@ -102,11 +102,11 @@ public class MS_MeshSlicer : MonoBehaviour {
             Vector3 vT1 = originalMesh.vertices[index1];
             Vector3 vT2 = originalMesh.vertices[index2];
 
-            bool vertex0 = includedVertices.FindIndex((Vector3 iv) => iv == vT0) != -1;
-            bool vertex1 = includedVertices.FindIndex((Vector3 iv) => iv == vT1) != -1;
-            bool vertex2 = includedVertices.FindIndex((Vector3 iv) => iv == vT2) != -1;
+            bool isVertex0Included = includedVertices.FindIndex((Vector3 iv) => iv == vT0) != -1;
+            bool isVertex1Included = includedVertices.FindIndex((Vector3 iv) => iv == vT1) != -1;
+            bool isVertex2Included = includedVertices.FindIndex((Vector3 iv) => iv == vT2) != -1;
 
-            if (vertex0 && vertex1 && vertex2) {
+            if (isVertex0Included && isVertex1Included && isVertex2Included) {
                 includedTriangles.Add(index0);
                 includedTriangles.Add(index1);
                 includedTriangles.Add(index2);

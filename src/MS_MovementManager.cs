@@ -54,22 +54,22 @@ public class MS_MovementManager : Singleton<MS_MovementManager> {
         MS_Constraint temp;
         for (int i = 0; i < constrs.Length; i++) {
             for (int k = 0; k < constrs.Length - 1; k++) {
-                bool b = false;
+                bool isOutOfOrder = false;
                 switch (direction) {
                     case World.Direction.Left:
-                        b = constrs[k].position.x > constrs[k + 1].position.x;
+                        isOutOfOrder = constrs[k].position.x > constrs[k + 1].position.x;
                         break;
                     case World.Direction.Front:
-                        b = constrs[k].position.z < constrs[k + 1].position.z;
+                        isOutOfOrder = constrs[k].position.z < constrs[k + 1].position.z;
                         break;
                     case World.Direction.Right:
-                        b = constrs[k].position.x < constrs[k + 1].position.x;
+                        isOutOfOrder = constrs[k].position.x < constrs[k + 1].position.x;
                         break;
                     case World.Direction.Back:
-                        b = constrs[k].position.z > constrs[k + 1].position.z;
+                        isOutOfOrder = constrs[k].position.z > constrs[k + 1].position.z;
                         break;
                 }
-                if (b) {
+                if (isOutOfOrder) {
                     temp = constrs[k + 1];
                     constrs[k + 1] = constrs[k];
                     constrs[k] = temp;

@@ -69,14 +69,14 @@ public class MenuTextButton : MonoBehaviour
 
             _isActive = value;
 
-            GameObject obj = GetComponentInChildren<Renderer>().gameObject;
+            GameObject rendererObject = GetComponentInChildren<Renderer>().gameObject;
             // With alpha at 1, an active button fades to 0.8 and an inactive one back to 1.0 over
             // 0.25 seconds.
             float toAlphaValue = _isActive ? 0.8f * alpha : 1.0f * alpha;
             // The earlier fade is cancelled first, so quick toggles do not leave two tweens
             // fighting.
-            LeanTween.cancel(obj);
-            LeanTween.alpha(obj, toAlphaValue, 0.25f);
+            LeanTween.cancel(rendererObject);
+            LeanTween.alpha(rendererObject, toAlphaValue, 0.25f);
         }
     }
 }

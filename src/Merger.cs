@@ -156,8 +156,8 @@ public class Merger : MonoBehaviour {
 			}
 		}
 		else {
-			var vectorToTargetPoint = point.position - targetPoint.position;
-			targetMerger.tile.rigidbody.AddForce (vectorToTargetPoint.normalized * 100.0f, ForceMode.Acceleration);
+			var vectorFromTargetPoint = point.position - targetPoint.position;
+			targetMerger.tile.rigidbody.AddForce (vectorFromTargetPoint.normalized * 100.0f, ForceMode.Acceleration);
 		}
 	}
 
@@ -343,41 +343,40 @@ public class Merger : MonoBehaviour {
 	/// open space means free, and more than 100 hops counts as blocked.
 	/// </summary>
 	public bool IsFreeFromUnmovableObstacles () {
-		var dirVectorScaledByHalf = directionVector * 0.1f;
-		var dirUpPointPosition = activePoints[0].position + directionVector - dirVectorScaledByHalf;
+		var dirVectorScaledByTenth = directionVector * 0.1f;
 		
-		var point = dirUpPointPosition;
+		var point = activePoints[0].position + directionVector - dirVectorScaledByTenth;
 		var iterationCount = 0;
 		var iterationLimit = 100;
 
-		RaycastHit hitDown;
+		RaycastHit nearestHit;
 		float rayLength = 0.25f;
 		bool isRaycasting = true;
 
 		Transform lastHitTransform = this.magnetic.transform;
 
 		while (isRaycasting) {
-			var hitDirections = Physics.RaycastAll(point, directionVector, rayLength).ToList();
-			hitDirections.RemoveAll(h => h.transform == lastHitTransform);
+			var hits = Physics.RaycastAll(point, directionVector, rayLength).ToList();
+			hits.RemoveAll(h => h.transform == lastHitTransform);
 
-			if (hitDirections.Count == 0) {
+			if (hits.Count == 0) {
 				return true;
 			}
 
-			hitDown = hitDirections.OrderBy(h => h.distance).First();
+			nearestHit = hits.OrderBy(h => h.distance).First();
 
-			point = hitDown.collider.ClosestPointOnBounds (hitDown.point + directionVector * 10);
-			point -= dirVectorScaledByHalf;
+			point = nearestHit.collider.ClosestPointOnBounds (nearestHit.point + directionVector * 10);
+			point -= dirVectorScaledByTenth;
 
 			iterationCount += 1;
 
-			var layerNum = hitDown.transform.gameObject.layer;
+			var layerNum = nearestHit.transform.gameObject.layer;
 			if (layerNum == 8) {
 				return false;
 			}
 			else {
 				Debug.DrawRay (point, directionVector * rayLength, Color.green, 5.0f);
-				lastHitTransform = hitDown.transform;
+				lastHitTransform = nearestHit.transform;
 			}
 
 			if (iterationCount > iterationLimit) {

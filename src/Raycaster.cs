@@ -53,7 +53,7 @@ public class Raycaster : MonoBehaviour {
     /// is none. Any direction other than the four horizontal ones yields Vector3.zero.
     /// </summary>
     public Vector3 GetVector3 (World.Direction direction, bool isLocal) {
-        Vector3 vector3;
+        Vector3 vector;
         Transform localTransform = transform;
         if (isLocal) {
             Transform point = GetPoint (direction);
@@ -63,33 +63,33 @@ public class Raycaster : MonoBehaviour {
         switch (direction) {
 
             case World.Direction.Left:
-                vector3 = isLocal ?
+                vector = isLocal ?
                     -localTransform.right :
                     Vector3.left;
                 break;
             case World.Direction.Front:
-                vector3 = isLocal ?
+                vector = isLocal ?
                     localTransform.forward :
                     Vector3.forward;
 
                 break;
             case World.Direction.Right:
-                vector3 = isLocal ?
+                vector = isLocal ?
                     localTransform.right :
                     Vector3.right;
 
                 break;
             case World.Direction.Back:
-                vector3 = isLocal ?
+                vector = isLocal ?
                         -localTransform.forward :
                         -Vector3.forward;
 
                 break;
             default:
-                vector3 = Vector3.zero;
+                vector = Vector3.zero;
                 break;
         }
-        return vector3;
+        return vector;
     }
     /// <summary>
     /// Rounding to two decimals absorbs float error from rotation, e.g. (0.99999, 0, 0.00001)
@@ -98,18 +98,18 @@ public class Raycaster : MonoBehaviour {
     /// </summary>
     public World.Direction GetGlobalDirection (World.Direction localDirection) {
         World.Direction direction = World.Direction.None;
-        Vector3 vector3 = GetVector3 (localDirection);
-        float x = (float) System.Math.Round (vector3.x, 2);
-        float y = (float) System.Math.Round (vector3.y, 2);
-        float z = (float) System.Math.Round (vector3.z, 2);
-        vector3 = new Vector3 (x, y, z);
-        if (vector3 == Vector3.left) {
+        Vector3 vector = GetVector3 (localDirection);
+        float x = (float) System.Math.Round (vector.x, 2);
+        float y = (float) System.Math.Round (vector.y, 2);
+        float z = (float) System.Math.Round (vector.z, 2);
+        vector = new Vector3 (x, y, z);
+        if (vector == Vector3.left) {
             direction = World.Direction.Left;
-        } else if (vector3 == Vector3.forward) {
+        } else if (vector == Vector3.forward) {
             direction = World.Direction.Front;
-        } else if (vector3 == -Vector3.left) {
+        } else if (vector == -Vector3.left) {
             direction = World.Direction.Right;
-        } else if (vector3 == -Vector3.forward) {
+        } else if (vector == -Vector3.forward) {
             direction = World.Direction.Back;
         }
         return direction; 
@@ -157,8 +157,8 @@ public class Raycaster : MonoBehaviour {
                 hits.RemoveAll (h => h.transform == eT);
             }
 
-            Comparison<RaycastHit> ComparisonstDelegate = delegate (RaycastHit firstPair, RaycastHit nextPair) {
-                return firstPair.distance.CompareTo (nextPair.distance);
+            Comparison<RaycastHit> ComparisonstDelegate = delegate (RaycastHit firstHit, RaycastHit nextHit) {
+                return firstHit.distance.CompareTo (nextHit.distance);
             };
 
             // RaycastAll does not guarantee order, so hits are sorted to take the nearest one left

@@ -64,10 +64,10 @@ public class SolidBlock : BasicBlock
 		// invisibility.
 		meshFilter = (gameObject.GetComponentInChildren(typeof(MeshFilter)) as MeshFilter);
 		
-		MS_Solid magneticShader = GetComponent<MS_Solid>();
+		MS_Solid solid = GetComponent<MS_Solid>();
 		// Requires an MS_Solid on the same object; without one this throws.
-		magneticShader.isMovable = false;
-		magneticShader.Initialize(meshFilter);
+		solid.isMovable = false;
+		solid.Initialize(meshFilter);
 	}
 	
 	#endregion

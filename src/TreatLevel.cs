@@ -65,7 +65,7 @@ public class TreatLevel : Level
         }
     }
 
-    void OnTapHandlerB(object sender, GestureStateChangeEventArgs e)
+    void OnTapTravelHandler(object sender, GestureStateChangeEventArgs e)
     {
         if (e.State != Gesture.GestureState.Recognized)
             return;
@@ -137,10 +137,10 @@ public class TreatLevel : Level
         tapGesture = gameObject.AddComponent<TapGesture>();
         if (tapGesture != null)
         {
-            // Both handlers stay on one gesture: the base handler and OnTapHandlerB, which starts
+            // Both handlers stay on one gesture: the base handler and OnTapTravelHandler, which starts
             // the travel.
             tapGesture.StateChanged += OnTapHandler;
-            tapGesture.StateChanged += OnTapHandlerB;
+            tapGesture.StateChanged += OnTapTravelHandler;
         }
 
         // Also read by cameraCenterLocalPosition and by the lift in TravelToLevelBelowCo.
