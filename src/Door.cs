@@ -208,8 +208,7 @@ public class Door : MonoBehaviour {
 		status = Status.Locked;
 		Locked = true;
         isUnlockedOnce = false;
-		Color newColor = initColor;
-		meshRenderer.material.color = newColor;
+		meshRenderer.material.color = initColor;
 	
 		if (bottomPlane != null) {
 			bottomPlane.gameObject.SetActive(true);
@@ -380,8 +379,7 @@ public class Door : MonoBehaviour {
 		get {
 			// TwoByThree gives the local point (1, 0, 1.5) and TwoByTwo gives (1, 0, 1).
 			float c = doorType == DoorType.TwoByThree ? (3f / 2f) : (2f / 2f);
-			Vector3 temp = new Vector3(2f / 2f, 0f, c);
-			return transform.TransformPoint(temp);
+			return transform.TransformPoint(new Vector3(2f / 2f, 0f, c));
 		}
 	}
 }

@@ -177,7 +177,6 @@ public class Level : MonoBehaviour {
             if (Shapist.status != Shapist.Status.Running || !selectArea.enabled || Shapist.menu.status != Menu.Status.Open)
                 return;
 
-            var gesture = sender as Gesture;
             Shapist.menu.ChooseLevel(this);
 
         }
@@ -236,15 +235,13 @@ public class Level : MonoBehaviour {
         set {
             // This treats the parent-space position as the world position minus the local center.
             // That holds only with no rotation or scale on this transform.
-            Vector3 delta = value - centerLocalPosition;
-            transform.position = delta;
+            transform.position = value - centerLocalPosition;
         }
     }
 
     public virtual Vector3 cameraCenterLocalPosition {
         get {
-            var center = new Vector3(centerLocalPosition.x, cameraHeight, centerLocalPosition.z);
-            return center;
+            return new Vector3(centerLocalPosition.x, cameraHeight, centerLocalPosition.z);
         }
     }
 
@@ -385,8 +382,6 @@ public class Level : MonoBehaviour {
         
         layerManager.Initialize();
 
-        var levelDataLayersCount = levelData.layers.Count;
-        
         foreach (LayerData layerData in levelData.layers) {
             //Layer
             var layer = HComponent.Create<Layer>("layer" + layerData.index);
@@ -401,9 +396,7 @@ public class Level : MonoBehaviour {
             // editor skips them and builds individual blocks instead.
             if (layerData.blocks.Count > 0 && !(this is LevelEditor)) {
                 var path = "Levels/Models/level-" + levelData.name + "-layer-" + layerData.index;
-                var mesh = Resources.Load(path) as Mesh;
-
-                layer.sharedMesh = mesh;
+                layer.sharedMesh = Resources.Load(path) as Mesh;
 
                 // A pooled block of the layer's first basic or solid type supplies the material
                 // for the merged mesh. If the layer has neither type, there is no material.
@@ -637,9 +630,7 @@ public class Level : MonoBehaviour {
                 var doorFrameData = layerData.doorFrame;
 
                 if (doorFrameData != null) {
-                    DoorFrame doorFrame = null;
-
-                    doorFrame = PoolManager.Spawn<DoorFrame>("door_frame" + doorFrameData.type.ToString());
+                    DoorFrame doorFrame = PoolManager.Spawn<DoorFrame>("door_frame" + doorFrameData.type.ToString());
 
                     if (doorFrame != null) {
                         doorFrame.transform.parent = layer.transform;

@@ -95,9 +95,7 @@ public class LevelManager : MonoBehaviour
 		}
 		
 		// The index is not range-checked, so an out-of-range value throws.
-		Level level = levels[index];
-		
-		return level;
+		return levels[index];
 	}
 	
 	
@@ -107,9 +105,7 @@ public class LevelManager : MonoBehaviour
 			return null;
 		}
 		
-		Level level = levels.Find(l => l.name == name);
-		
-		return level;
+		return levels.Find(l => l.name == name);
 	}
 	
 	/// <summary>
@@ -148,14 +144,12 @@ public class LevelManager : MonoBehaviour
 	
 	public void SetLevel( int index )
 	{
-		Level level = GetLevel(index);
-		SetLevel(level);
+		SetLevel(GetLevel(index));
 	}
 	
 	public void SetLevel( string name )
 	{		
-		Level level = GetLevel(name);
-		SetLevel(level);
+		SetLevel(GetLevel(name));
 	}
 	
 	private int _numOfLevelsPlayedSinceStartOfTheGame = 0;

@@ -17,7 +17,6 @@ public struct MS_Constraint {
     /// </summary>
     public MS_Constraint(Vector3 targetPointGlobal, Vector3 targetPointLocalToGiver, MS_Dragable recipient, MS_Solid giver) : this() {
         this.recipient = recipient;
-        var recipientTransform = recipient.transform;
 
         this.giver = giver;
 		
@@ -68,8 +67,6 @@ public struct MS_Constraint {
         Vector3 center = (edge1 + edge2 + meshAngleVertex) / 3f;
         Vector3 triangleSide = Vector3.Lerp(edge1, edge2, 0.5f);
         Vector3 drawAround = triangleSide - center;
-
-        int stepsCount = directions.Count;
 
         if (edgeVector == Vector3.left || edgeVector == Vector3.right) {
             if (drawAround.z > 0) {

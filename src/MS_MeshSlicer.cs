@@ -134,8 +134,7 @@ public class MS_MeshSlicer : MonoBehaviour {
             }
         }
 
-        Mesh slicedMesh = null;
-		slicedMesh = new Mesh ();
+        Mesh slicedMesh = new Mesh ();
 		slicedMesh.vertices = newVertices.ToArray ();
 		slicedMesh.triangles = newTriangles.ToArray ();
 		slicedMesh.RecalculateBounds ();

@@ -246,9 +246,6 @@ public class Menu : MonoBehaviour
         var cameraController = Shapist.cameraController;
 
         var prevOpenedLevel = Shapist.levelManager.currentLevel;
-        var prevOpenedChapter = Shapist.levelManager.currentChapter;
-
-        int indexCurrentChapter = Shapist.levelManager.chapters.IndexOf(prevOpenedChapter);
 
         Shapist.levelManager.ConstructChapters();
 

@@ -64,7 +64,6 @@ public class ModificationHandler : MonoBehaviour, ISimpleTouchGestures {
 
 	private void Update () {
 		vertices = mesh.vertices;
-		var finalPositionMulti = smooth * Time.deltaTime;
 
 		foreach (int selectedVertex in selectedVertices) {
 			vertex = vertices[selectedVertex];

@@ -98,8 +98,7 @@ public class Shapist : Singleton<Shapist> {
 		if (progression.fullGameIsPreBought && !progression.fullGameIsBought) {
 			progression.fullGameIsBought = true;
 		}
-		float framerate = 0;
-		framerate = 150;
+		float framerate = 150;
 		
 		progression.version = version;
 		Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Small);

@@ -59,7 +59,6 @@ public class SpringCompressionIndicator : MonoBehaviour {
             }
             indicatorTransform.localScale = new Vector3(distInner + 0.01f, 0.1f, distAlpha * widthMultiplier);
             float indicatorAlpha = 1;
-            float range = spring.minDistanceBetweenSides + 0.5f;
             if (distInner > 0.2f)
             {
                 float rangeForAlphaSetting = spring.minDistanceBetweenSides + 0.5f - 0.8f;

@@ -82,8 +82,6 @@ public class TreatLevel : Level
         // logic.
         isTravelingToLevelBelow = true;
 
-        var gesture = sender as Gesture;
-
         // Disabled at once so a second tap cannot start another travel.
         selectArea.enabled = false;
 
@@ -284,8 +282,7 @@ public class TreatLevel : Level
         get
         {
             // The camera sits cameraHeight (25) above the camera point.
-            Vector3 res = new Vector3(cameraPoint.localPosition.x, cameraPoint.localPosition.y + cameraHeight, cameraPoint.localPosition.z);
-            return res;
+            return new Vector3(cameraPoint.localPosition.x, cameraPoint.localPosition.y + cameraHeight, cameraPoint.localPosition.z);
         }
     }
 }

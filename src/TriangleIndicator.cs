@@ -138,7 +138,6 @@ public class TriangleIndicator : MonoBehaviour {
                 if (!isSettingDiagonalWhenTriangle)
                 {
                     gameObject.SetActive(true);
-                    float start = initialRotation.eulerAngles.y;
                     // Diagonal neighbour sweeps from xRotationForDiagonalPosition - 180 to
                     // xRotationForDiagonalPosition; when the flag is set it snaps straight there.
                     var y = LeanTween.easeOutCirc(xRotationForDiagonalPosition-180, xRotationForDiagonalPosition, 1 - diagonalHandlerNeighbour.distanceToInitPosAlpha);
