@@ -135,8 +135,8 @@ public class TreatLevel : Level
         tapGesture = gameObject.AddComponent<TapGesture>();
         if (tapGesture != null)
         {
-            // Both handlers stay on one gesture: the base handler and OnTapTravelHandler, which starts
-            // the travel.
+            // Both handlers stay on one gesture: the base handler and OnTapTravelHandler, which
+            // starts the travel.
             tapGesture.StateChanged += OnTapHandler;
             tapGesture.StateChanged += OnTapTravelHandler;
         }
